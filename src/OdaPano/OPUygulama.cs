@@ -305,9 +305,9 @@ public sealed class OdaPanoSektoru : ArayuzSektoru
         d.SatirRengi("tesis_belge", (k, app) => k.Bos("bitis") || string.CompareOrdinal(k.Metin("bitis"), Tr.Bugun()) >= 0
                                                        ? (k.Bos("bitis") || Op.GunFark(Tr.Bugun(), k.Metin("bitis")) > 30 ? null : "sari") : "kirmizi");
 
-        d.PanoOzel(5, OpArayuz.PanoBugun);
-        d.PanoOzel(6, OpArayuz.PanoDikkat);
-        d.PanoOzel(7, OpArayuz.PanoDoluluk);
+        d.PanoOzel(5, app => OpArayuz.PanoBugun(app));
+        d.PanoOzel(6, app => OpArayuz.PanoDikkat(app));
+        d.PanoOzel(7, app => OpArayuz.PanoDoluluk(app));
 
         d.Rapor("doluluk-performans", (app, sayfa) => OpRaporlar.Doluluk(app, sayfa));
         d.Rapor("kanal-performans", (app, sayfa) => OpRaporlar.Kanal(app, sayfa));
@@ -339,19 +339,19 @@ public sealed class OdaPanoSektoru : ArayuzSektoru
         string bugun = Tr.Bugun();
 
         if (app.Listele("rezervasyon", new Kosul { ["giris_tarihi"] = bugun, ["durum"] = new[] { "opsiyon", "onayli" } }, "id ASC", 1).FirstOrDefault() is { } bekleyenGiris)
-            yield return new EkranSenaryosu("sayfa-on-buro-checkin", "s:on-buro", new { rz = bekleyenGiris.Id, ayrilanSekme = "giris" });
-        yield return new EkranSenaryosu("sayfa-on-buro-checkout", "s:on-buro", new { ayrilanSekme = "cikis" });
-        yield return new EkranSenaryosu("sayfa-on-buro-kbs", "s:on-buro", new { ayrilanSekme = "kbs" });
+            yield return new EkranSenaryosu("sayfa-on-buro-checkin", "s:on-buro", new { id = bekleyenGiris.Id, sekme = "giris" });
+        yield return new EkranSenaryosu("sayfa-on-buro-checkout", "s:on-buro", new { sekme = "cikis" });
+        yield return new EkranSenaryosu("sayfa-on-buro-kbs", "s:on-buro", new { sekme = "kbs" });
 
         long ical = app.Db.DegerTam("SELECT `id` FROM `takvim_blok` WHERE `kaynak` = 'ical' AND `rezervasyon_id` IS NULL AND `cakisma_var` = 0 AND `bitis` >= ? ORDER BY `baslangic` LIMIT 1", bugun);
         if (ical != 0)
-            yield return new EkranSenaryosu("sayfa-doluluk-ical-donustur", "s:doluluk", new { sekme = "takvim_blok", id = ical });
+            yield return new EkranSenaryosu("sayfa-doluluk-ical-donustur", "s:doluluk", new { v = "takvim_blok", id = ical });
 
         if (app.Listele("oda", new Kosul(), "sira ASC", 1).FirstOrDefault() is not null)
             yield return new EkranSenaryosu("sayfa-doluluk-30-gun", "s:doluluk", new { gun = 30 });
 
         long cikan = app.Db.DegerTam("SELECT r.`id` FROM `rezervasyon` r WHERE r.`durum` = 'cikis_yapti' AND NOT EXISTS (SELECT 1 FROM `fatura` f WHERE f.`rezervasyon_id` = r.`id` AND f.`durum` <> 'iptal') ORDER BY r.`cikis_tarihi` DESC LIMIT 1");
         if (cikan != 0)
-            yield return new EkranSenaryosu("sayfa-gun-sonu-fatura", "s:gun-sonu", new { sekme = "rezervasyon", id = cikan });
+            yield return new EkranSenaryosu("sayfa-gun-sonu-fatura", "s:gun-sonu", new { v = "rezervasyon", id = cikan });
     }
 }

@@ -109,7 +109,7 @@ public static class OpRaporlar
         {
             new TabloSutunu("Oda tipi", false, "2*"), new TabloSutunu("Oda"), new TabloSutunu("Satılan oda-gece"),
             new TabloSutunu("Doluluk"), new TabloSutunu("ADR"), new TabloSutunu("RevPAR"),
-        }, tipler, emptyText: "Oda tipi tanımlanmamış.");
+        }, tipler, bosMetin: "Oda tipi tanımlanmamış.");
 
         var not = Ui.Ipucu("Satılan oda-gece: iptal ve no-show dışındaki rezervasyonların döneme düşen geceleri. Müsait oda-gece: oda × gün − elle kapatma/bakım/sahip kullanımı geceleri. Matrah: dahil fiyattan gece tarihindeki konaklama vergisi ve konaklama KDV'si ayrıştırılarak. ADR = matrah / satılan; RevPAR = matrah / müsait.");
         not.TextWrapping = TextWrapping.Wrap;
@@ -257,7 +257,7 @@ public static class OpRaporlar
         icerik.Children.Add(Ui.Kart(Ui.Tablo(new[]
         {
             new TabloSutunu("Oranlar", false, "2*"), new TabloSutunu("Matrah"), new TabloSutunu("KV"), new TabloSutunu("KDV"),
-        }, oranSatirlari, emptyText: "Bu ay fatura yok."), "Oranlara göre dağılım"));
+        }, oranSatirlari, bosMetin: "Bu ay fatura yok."), "Oranlara göre dağılım"));
 
         var tablo = Ui.Tablo(new[]
         {
@@ -266,7 +266,7 @@ public static class OpRaporlar
         }, satirlar, toplamlar: new object[]
         {
             Ui.Kalin("Toplam"), "", "", "", Tr.ParaBicim(toplamMatrah), Tr.ParaBicim(toplamKv), Tr.ParaBicim(toplamKdv), Ui.Kalin(Tr.ParaBicim(toplamGenel)),
-        }, emptyText: "Bu ay fatura yok.");
+        }, bosMetin: "Bu ay fatura yok.");
         icerik.Children.Add(Ui.Kart(Ui.GenisTablo(tablo, 900), "Faturalar"));
 
         var not = Ui.Ipucu("Konaklama vergisi matrahı KDV hariç bedeldir; tesiste verilen yeme-içme ve aktivite hizmetleri de vergiye tabidir. Oran tarih tablosundan alınır (01.05.2026–31.12.2026 %1). Rakamları mali müşavirinizle doğrulayın.");

@@ -128,9 +128,9 @@ public static class GunSonuSayfasi
         govde.Children.Add(Ui.Izgara(new[]
         {
         Ui.Istatistik("Çıkışı yapılmamış", cikmayan.Count.ToString(Inv), "cikis", cikmayan.Count > 0 ? "turuncu" : "yesil",
-        "çıkış günü gelmiş", () => Gezgin.Sayfa("on-buro", new { panel = "cikis" })),
+        "çıkış günü gelmiş", () => Gezgin.Sayfa("on-buro", new { sekme = "cikis" })),
         Ui.Istatistik("Bekleyen KBS bildirimi", kuyruk.Count.ToString(Inv), "kalkan", geciken > 0 ? "kirmizi" : (kuyruk.Count > 0 ? "sari" : "yesil"),
-        geciken > 0 ? geciken + " tanesi " + limit + " dk'yı geçti" : null, () => Gezgin.Sayfa("on-buro", new { panel = "kbs" })),
+        geciken > 0 ? geciken + " tanesi " + limit + " dk'yı geçti" : null, () => Gezgin.Sayfa("on-buro", new { sekme = "kbs" })),
         Ui.Istatistik("Faturası kesilmemiş", faturasiz.Count.ToString(Inv), "fis", faturasiz.Count > 0 ? "mor" : "yesil", "son 60 gün")
         }, 3));
 
@@ -173,7 +173,7 @@ public static class GunSonuSayfasi
             return new object?[] { Baglanti(r), app.GorunumAdi("misafir", r.Tam("misafir_id")), Ui.SecimRozeti(app, "rezervasyon", "durum", r["durum"]),
             bal, tYaz ? Ui.Buton(bk > 0 ? "Tahsilat" : "İade gir", "hayalet", "cuzdan", () =>
             {
-                if (Gezgin.YeniKayit("tahsilat", new { rid, tur = bk > 0 ? "kalan_odeme" : "iade" }) is not null) b.Yenile();
+                if (Gezgin.YeniKayit("tahsilat", new { rezervasyon_id = rid, tur = bk > 0 ? "kalan_odeme" : "iade" }) is not null) b.Yenile();
             }) : null };
         }).ToList();
         govde.Children.Add(Ui.Kart(Ui.Tablo(

@@ -12,6 +12,12 @@ namespace OdaPano
 {
 	public static class OpArayuz
 	{
+		// -------- kayıt işlemleri (şemanın işlem listesindeki adlar) --------
+		public const string RzCheckin = "rz_checkin";
+		public const string RzCheckout = "rz_checkout";
+		public const string RzFatura = "rz_fatura";
+		public const string BlokRezervasyon = "blok_rezervasyon";
+
 		// -------- küçük yardımcılar --------
 
 		/// <summary>Tıklanabilir, alt çizgili bağlantı metni.</summary>
@@ -95,7 +101,7 @@ namespace OdaPano
 			var kslar = app.Db.Satirlar("SELECT * FROM `konaklayan` WHERE `rezervasyon_id` = ?", id);
 			if (kslar.Count > 0)
 			{
-				int kbsBekleyen = kslar.Count(k => k.Bool("kbs_gonderildi") == false && k.Metin("misafir_rol") != "refakatci");
+				int kbsBekleyen = kslar.Count(k => k.Metin("kbs_giris_durumu") is "bekliyor" or "hata" || k.Metin("kbs_cikis_durumu") == "bekliyor");
 				var wp = new WrapPanel();
 				wp.Children.Add(Ui.Rozet(kslar.Count + " konaklayan", "mavi"));
 				if (kbsBekleyen > 0)
@@ -181,16 +187,16 @@ namespace OdaPano
 					: (r.Ondalik("bakiye") > 0.009m ? Ui.Rozet("Bakiye " + Tr.ParaBicim(r.Ondalik("bakiye")), "kirmizi") : Ui.Rozet("Hesap kapalı", "yesil"));
 				long rid = r.Id;
 				var btn = giris
-					? Ui.Baglanti("Check-in", () => Gezgin.Sayfa("on-buro", new { rez_id = rid }))
+					? Ui.Baglanti("Check-in", () => Gezgin.Sayfa("on-buro", new { id = rid }))
 					: Ui.Baglanti("Check-out", () => Gezgin.Sayfa("on-buro", new { sekme = "cikis" }));
 				return new object[] { Ui.Baglanti(r.Metin("rez_no"), () => Gezgin.Ac("rezervasyon", rid)),
 					app.GorunumAdi("misafir", r.Tam("misafir_id")), odalar, (r.Tam("yetiskin") + r.Tam("cocuk")) + " kişi", durumRozet, btn };
 			};
 			return Ui.Dikey(8,
 				AraBaslik("Bugün gelenler (" + bekleyenler.Count + ")", "giris"),
-				Ui.Tablo(cols("Durum"), bekleyenler.Select(Satir(true)), emptyText: "Bugün giriş yok."),
+				Ui.Tablo(cols("Durum"), bekleyenler.Select(Satir(true)), bosMetin: "Bugün giriş yok."),
 				AraBaslik("Bugün çıkacaklar (" + ciksalar.Count + ")", "cikis"),
-				Ui.Tablo(cols("Hesap"), ciksalar.Select(Satir(false)), emptyText: "Bugün çıkış yok."));
+				Ui.Tablo(cols("Hesap"), ciksalar.Select(Satir(false)), bosMetin: "Bugün çıkış yok."));
 		}
 
 		/// <summary>Sayfa Ön büro "Doluluk" sekmesi — bir sonraki 14 gece doluluk çubuk grafiği.</summary>

@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
-using ALMERO.Veri;
+using CY.Veri;
 
 namespace OdaPano;
 
@@ -392,7 +392,7 @@ public static class Op
 
     /// <summary>Oda satırının gece gece fiyatı: fiyat dönemleri (kanala özel önce, öncelik, en dar dönem), hafta sonu
     /// fiyatı, ek kişi ve ücretli çocuk bedeli.</summary>
-    public static KalemFiyati KalemFiyat(Uygulama app, Kayit s, long? kanalId)
+    public static KalemFiyati KalemFiyat(Uygulama app, Kayit s, long? kanalId = null)
     {
         Kayit? oda = !Cevir.Bos(s["oda_id"]) ? app.Bul("oda", Cevir.Tam(s["oda_id"])) : null;
         string giris = Gun(s["giris"]), cikis = Gun(s["cikis"]);
@@ -979,11 +979,11 @@ public static class Op
 
     // ============================================================ blok / otomatik mesaj
 
-    public static ALMERO.Veri.Kayit BlokOnce(ALMERO.Veri.Kayit b, ALMERO.Veri.Kayit? eski, ALMERO.Veri.Uygulama app)
+    public static CY.Veri.Kayit BlokOnce(CY.Veri.Kayit b, CY.Veri.Kayit? eski, CY.Veri.Uygulama app)
     {
         string ms = Gun(b["baslangic"]), me = Gun(b["bitis"]);
         if (ms.Length > 0 && (me.Length == 0 || me == ms) && b.Metin("kaynak") != "ical") { me = GunEkle(ms, 1); b["bitis"] = me; }
-        if (ms.Length == 0 || me.Length == 0 || string.CompareOrdinal(me, ms) <= 0) throw new ALMERO.Veri.Hata("Bitiş (çıkış günü) başlangıçtan sonra olmalıdır.");
+        if (ms.Length == 0 || me.Length == 0 || string.CompareOrdinal(me, ms) <= 0) throw new CY.Veri.Hata("Bitiş (çıkış günü) başlangıçtan sonra olmalıdır.");
         long? haric = eski?.Id;
         if (b.Metin("kaynak") == "ical") { b["cakisma_var"] = BlokCakismalari(app, b, haric).Count > 0 ? 1 : 0; return b; }
         b["cakisma_var"] = 0;
@@ -991,18 +991,18 @@ public static class Op
         if (cak.Count > 0)
         {
             string msg = "Bu tarihlerde odada rezervasyon var: " + string.Join(", ", cak.Select(c => c.Etiket)) + ".";
-            if (!Yetkili(app)) throw new ALMERO.Veri.Hata(msg + " Önce rezervasyonu başka odaya taşıyın.");
+            if (!Yetkili(app)) throw new CY.Veri.Hata(msg + " Önce rezervasyonu başka odaya taşıyın.");
             app.Bildir("uyari", msg + " Kapatma yönetici onayıyla kaydedildi.");
         }
         return b;
     }
 
     /// <summary>Mesaj şablonlarındaki <c>{…}</c> değişkenlerinin rezervasyona göre değerleri.</summary>
-    public static Dictionary<string, string> MesajDegiskenler(ALMERO.Veri.Uygulama app, ALMERO.Veri.Kayit r)
+    public static Dictionary<string, string> MesajDegiskenler(CY.Veri.Uygulama app, CY.Veri.Kayit r)
     {
-        var misafir = app.Bul("misafir", r.Tam("misafir_id")) ?? new ALMERO.Veri.Kayit();
-        var kalemler = r.Bos("id") ? new List<ALMERO.Veri.Kayit>() : app.Kalemler("rezervasyon", r.Id);
-        var oda = kalemler.Count > 0 ? app.Bul("oda", kalemler[0].Tam("oda_id")) ?? new ALMERO.Veri.Kayit() : new ALMERO.Veri.Kayit();
+        var misafir = app.Bul("misafir", r.Tam("misafir_id")) ?? new CY.Veri.Kayit();
+        var kalemler = r.Bos("id") ? new List<CY.Veri.Kayit>() : app.Kalemler("rezervasyon", r.Id);
+        var oda = kalemler.Count > 0 ? app.Bul("oda", kalemler[0].Tam("oda_id")) ?? new CY.Veri.Kayit() : new CY.Veri.Kayit();
         return new Dictionary<string, string>
         {
             ["{ad}"] = misafir.Metin("ad"),
@@ -1036,9 +1036,9 @@ public static class Op
         return "https://wa.me/" + (t.Length >= 10 ? t : string.Empty) + "?text=" + Uri.EscapeDataString(metin);
     }
 
-    public static List<ALMERO.Veri.Kayit> RezSablonlari(ALMERO.Veri.Uygulama app, ALMERO.Veri.Kayit r)
+    public static List<CY.Veri.Kayit> RezSablonlari(CY.Veri.Uygulama app, CY.Veri.Kayit r)
     {
-        string dil = (app.Bul("misafir", r.Tam("misafir_id")) ?? new ALMERO.Veri.Kayit()).MetinVeyaNull("dil") ?? "tr";
+        string dil = (app.Bul("misafir", r.Tam("misafir_id")) ?? new CY.Veri.Kayit()).MetinVeyaNull("dil") ?? "tr";
         string[] olaylar = r.Metin("durum") switch
         {
             "opsiyon" => new[] { "kapora_talebi", "rezervasyon_onayi" },
@@ -1048,7 +1048,7 @@ public static class Op
             "iptal" or "no_show" => new[] { "iptal_onayi" },
             _ => Array.Empty<string>(),
         };
-        var sonuc = new List<ALMERO.Veri.Kayit>();
+        var sonuc = new List<CY.Veri.Kayit>();
         foreach (string o in olaylar)
         {
             var s = app.Db.Satir("SELECT * FROM `mesaj_sablonu` WHERE `olay` = ? AND `dil` = ? AND `aktif` = 1 ORDER BY `id`", o, dil)
@@ -1061,11 +1061,11 @@ public static class Op
     // ============================================================ oda durumu / doluluk
 
     /// <summary>Odanın bugünkü durum etiketi.</summary>
-    public static string OdaDurumBugun(ALMERO.Veri.Uygulama app, long odaId)
+    public static string OdaDurumBugun(CY.Veri.Uygulama app, long odaId)
     {
         string bugun = Tr.Bugun();
         const string sql = "SELECT r.`durum`, k.`giris`, k.`cikis` FROM `rezervasyon_oda` k JOIN `rezervasyon` r ON r.`id` = k.`rezervasyon_id` WHERE k.`oda_id` = ? AND k.`giris` <= ? AND k.`cikis` >= ? AND r.`durum` IN ('opsiyon','onayli','giris_yapti') ORDER BY k.`giris` DESC";
-        ALMERO.Veri.Kayit? s = app.Db.Satir(sql, odaId, bugun, bugun);
+        CY.Veri.Kayit? s = app.Db.Satir(sql, odaId, bugun, bugun);
         if (s == null) return "Boş";
         if (s.Metin("durum") == "giris_yapti") return Gun(s["cikis"]) == bugun ? "Bugün çıkış" : "Dolu";
         return Gun(s["giris"]) == bugun ? "Bugün giriş" : (Gun(s["cikis"]) == bugun ? "Boş" : "Gelmedi");

@@ -133,7 +133,7 @@ public static class KanalSenkronSayfasi
                 new TabloSutunu("Durum", false, "2*"), new TabloSutunu("Son başarılı", false, "Auto"),
                 new TabloSutunu("Etkinlik", true, "Auto"), new TabloSutunu("", false, "Auto") },
             baglantiSatirlari,
-            empty: "Henüz iCal bağlantısı yok. Booking extranet › Takvim › Senkronize et ya da Airbnb › Müsaitlik › Takvimleri bağla bölümünden adresi alıp ekleyin."),
+            bosMetin: "Henüz iCal bağlantısı yok. Booking extranet › Takvim › Senkronize et ya da Airbnb › Müsaitlik › Takvimleri bağla bölümünden adresi alıp ekleyin."),
             "iCal bağlantıları", tumunuSenkronla));
 
         // ── Çakışma radarı ──────────────────────────────
@@ -178,7 +178,7 @@ public static class KanalSenkronSayfasi
         }
         radar.Children.Add(Ui.Tablo(new[] { new TabloSutunu("Oda", false, "*"), new TabloSutunu("Kaynak", false, "2*"),
                 new TabloSutunu("Tarih", false, "Auto"), new TabloSutunu("Çakıştığı kayıt", false, "2*"), new TabloSutunu("", false, "Auto") },
-            cakismaSatirlari, empty: "Çakışma yok."));
+            cakismaSatirlari, bosMetin: "Çakışma yok."));
         dikey.Children.Add(Ui.Kart(radar, "Çakışma radarı"));
 
         // ── Dış kanal rezervasyonları ───────────────────
@@ -196,7 +196,7 @@ public static class KanalSenkronSayfasi
         }
         dikey.Children.Add(Ui.Kart(Ui.Tablo(new[] { new TabloSutunu("Oda", false, "*"), new TabloSutunu("Kanal", false, "*"),
                 new TabloSutunu("Özet", false, "2*"), new TabloSutunu("Tarih", false, "Auto"), new TabloSutunu("", false, "Auto") },
-            disSatirlar, empty: "Dönüştürülecek dış rezervasyon yok."),
+            disSatirlar, bosMetin: "Dönüştürülecek dış rezervasyon yok."),
             "Dış kanal rezervasyonları (misafir bilgisi kanaldan gelince dönüştürün)"));
 
         // ── Oda takvimlerini dışa aktar ─────────────────
