@@ -185,10 +185,15 @@ public sealed class SayiAlani : Alan
         Kutu = new TextBox { TextAlignment = TextAlignment.Right, VerticalContentAlignment = VerticalAlignment.Center };
         KutuEkle(Kutu, null, () => Kutu.Text);
         Deger = deger;
-        Kutu.LostFocus += (_, _) => Deger = Deger;
+        Kutu.LostFocus += (_, _) => { if (BosVeyaDeger is not null) Deger = Deger; };
     }
 
     public TextBox Kutu { get; }
+
+    /// <summary>Boş bırakılabilir alan: boş kutu odak kaybında "0" olmaz, <see cref="BosVeyaDeger"/> null döner.</summary>
+    public bool BosOlabilir { get; set; }
+
+    public decimal? BosVeyaDeger => BosOlabilir && Kutu.Text.Trim().Length == 0 ? null : Deger;
 
     public decimal Deger
     {

@@ -13,7 +13,7 @@ public sealed record TabloSutunu(string Baslik, bool Sag = false, string Genisli
 /// <summary>12 sütunlu form ızgarasında alanın kapladığı sütun sayısı (iki adlandırma da geçerli).</summary>
 public enum AlanGenisligi
 {
-    Ceyrek = 3, Dort = 4, UcteBir = 4, Alti = 6, Yarim = 6, Sekiz = 8, IkiUcte = 8, Oniki = 12, Tam = 12,
+    Ceyrek = 3, Dort = 4, UcteBir = 4, Sekiz = 8, Oniki = 12, Tam = 12,
 }
 
 /// <summary>Bir sayfanın çizim sonucu: gövde, başlık altı metni ve başlık çubuğundaki eylemler.</summary>

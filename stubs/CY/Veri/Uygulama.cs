@@ -102,7 +102,7 @@ CREATE TABLE IF NOT EXISTS `cy_kayit` (`id` INTEGER PRIMARY KEY, `zaman` TEXT DE
 
     // ------------------------------------------------------------ yazma
 
-    /// <summary>Kaydeder: varsayılanlar → KaydetOnce → tablo kolonları → satırlar → geri okuma → KaydetSonra → işlem günlüğü.
+    /// <summary>Kaydeder: varsayılanlar → zorunlu alanlar (DogrulamaHatasi) → KaydetOnce → tablo kolonları → satırlar → geri okuma → KaydetSonra → işlem günlüğü.
     /// Güncellemede kancalar saklı satırın üstüne verilen alanların yazıldığı kaydı alır. Kaydın id'sini döner.</summary>
     public long Kaydet(string tablo, Kayit kayit, long? id = null, IEnumerable<Kayit>? kalemler = null, KaydetSecenek? sessiz = null)
     {
@@ -121,6 +121,8 @@ CREATE TABLE IF NOT EXISTS `cy_kayit` (`id` INTEGER PRIMARY KEY, `zaman` TEXT DE
                     VarsayilanlariDoldur(tablo, k);
                 }
                 else { k = eski.Kopya(); k.Birlestir(kayit); }
+                var eksik = Sema.Alanlar(tablo).Where(a => a.Zorunlu && k.Bos(a.Alan)).ToDictionary(a => a.Alan, a => a.Etiket + " zorunludur.");
+                if (eksik.Count > 0) throw new DogrulamaHatasi(eksik);
                 List<Kayit>? satirlar = kalemler?.ToList();
                 if (Davranis.KaydetOnceler.TryGetValue(tablo, out var onceler))
                     foreach (var f in onceler) k = f(k, eski, this, satirlar);
