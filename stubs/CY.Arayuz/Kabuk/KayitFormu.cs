@@ -39,6 +39,13 @@ internal sealed class KayitFormu : Window
         return f.sonuc;
     }
 
+    /// <summary>Yeni kaydın boş alanlarına şemadaki sabit kolon varsayılanları (ör. satışa açık 1); ifadeler veritabanına kalır.</summary>
+    internal static void KolonVarsayilanlari(Uygulama app, string tablo, Kayit k)
+    {
+        foreach (var s in app.Db.Satirlar("SELECT `name`, `dflt_value` FROM pragma_table_info(?) WHERE `dflt_value` IS NOT NULL", tablo))
+            if (k.Bos(s.Metin("name")) && !s.Metin("dflt_value").StartsWith('(')) k[s.Metin("name")] = s.Metin("dflt_value").Trim('\'');
+    }
+
     /// <summary>Açık formların göstergelerini, işlemlerini ve detay ekini saklı kayıttan tazeler (KayitIslemleri.Duyur).</summary>
     internal static void Yenile()
     {
@@ -58,6 +65,7 @@ internal sealed class KayitFormu : Window
                 if (v is not null && alanlar.Any(a => a.Alan == ad)) k[ad] = sabit[ad] = v;
             foreach (var (ad, f) in app.Davranis.Varsayilanlar.GetValueOrDefault(tablo) ?? new())
                 if (k.Bos(ad)) k[ad] = f(app);
+            KolonVarsayilanlari(app, tablo, k);
         }
         Title = id > 0 ? t.Etiket + " — " + app.GorunumAdi(tablo, id) : "Yeni kayıt — " + t.Etiket;
         Width = 940; Height = 780; MinWidth = 640; MinHeight = 420;
@@ -264,6 +272,7 @@ internal sealed class KayitFormu : Window
         {
             var k = new Kayit();
             foreach (var (ad, f) in app.Davranis.Varsayilanlar.GetValueOrDefault(kt) ?? new()) k[ad] = f(app);
+            KolonVarsayilanlari(app, kt, k);
             return k;
         }
 

@@ -120,7 +120,7 @@ CREATE TABLE IF NOT EXISTS `cy_kayit` (`id` INTEGER PRIMARY KEY, `zaman` TEXT DE
                     k = kayit.Kopya();
                     VarsayilanlariDoldur(tablo, k);
                 }
-                else { k = eski.Kopya(); k.Birlestir(kayit); }
+                else { k = eski.Kopya(); k.Birlestir(kayit); UretilenleriHesapla(tablo, k, eski.Id); }
                 var eksik = Sema.Alanlar(tablo).Where(a => a.Zorunlu && k.Bos(a.Alan)).ToDictionary(a => a.Alan, a => a.Etiket + " zorunludur.");
                 if (eksik.Count > 0) throw new DogrulamaHatasi(eksik);
                 List<Kayit>? satirlar = kalemler?.ToList();
@@ -144,6 +144,19 @@ CREATE TABLE IF NOT EXISTS `cy_kayit` (`id` INTEGER PRIMARY KEY, `zaman` TEXT DE
             foreach (var (alan, f) in v) if (k.Bos(alan)) k[alan] = f(this);
         foreach (var a in Sema.Alanlar(tablo))
             if (a.Tur == "kayit_eden" && k.Bos(a.Alan) && Kimlik.KullaniciId is { } kid) k[a.Alan] = kid;
+    }
+
+    private sealed class GeriAl : Exception { }
+
+    /// <summary>Güncellenen kaydın üretilen kolonları (ör. folyo tutarı) yeni değerlerle: yazılıp okunur, sonra geri alınır.</summary>
+    private void UretilenleriHesapla(string tablo, Kayit k, long id)
+    {
+        var uretilen = Db.Kolonlar(tablo).Where(c => c.Uretilen).Select(c => c.Ad).ToList();
+        if (uretilen.Count == 0) return;
+        Kayit? son = null;
+        try { Db.Islem(() => { Yaz(tablo, k, id); son = Bul(tablo, id); throw new GeriAl(); }); }
+        catch (GeriAl) { }
+        foreach (string c in uretilen) k[c] = son![c];
     }
 
     /// <summary>Kaydın tablo kolonlarını yazar (sanal alanlar, ara anahtarlar ve üretilen kolonlar yazılmaz).</summary>
