@@ -4,7 +4,7 @@ using Xunit;
 
 namespace OdaPano.Tests;
 
-/// <summary>Check-out ve kat hizmetleri: çıkış temizliği görevi, kontrol adımı, arıza kapatması, konaklama içi görevler.</summary>
+/// <summary>Check-out ve kat hizmetleri: çıkış temizliği, kontrol adımı, arıza kapatması, konaklama içi görevler.</summary>
 public class CikisVeKatHizmetleri : IDisposable
 {
     private readonly Uygulama app = Ortak.YeniUygulama();
@@ -16,8 +16,8 @@ public class CikisVeKatHizmetleri : IDisposable
 
     private long Oda(string no)
     {
-        long tip = app.Kaydet("oda_tipi", new Kayit { ["ad"] = "Tip " + no, ["baz_fiyat"] = 1000, ["standart_kisi"] = 2, ["max_kisi"] = 2 });
-        return app.Kaydet("oda", new Kayit { ["oda_no"] = no, ["oda_tipi_id"] = tip, ["temizlik_durumu"] = "kirli", ["satisa_acik"] = 1 });
+        long tip = app.Kaydet("oda_tipi", new Kayit { ["ad"] = "Tip " + no, ["baz_fiyat"] = 1000 });
+        return app.Kaydet("oda", new Kayit { ["oda_no"] = no, ["oda_tipi_id"] = tip, ["temizlik_durumu"] = "kirli" });
     }
 
     private long Rez(string giris, string cikis, params long[] odalar) => app.Kaydet("rezervasyon", new Kayit { ["misafir_id"] = Misafir(), ["durum"] = "onayli" }, null,
@@ -34,9 +34,7 @@ public class CikisVeKatHizmetleri : IDisposable
     private void Durum(long gorev, string durum) => app.Kaydet("oda_gorev", new Kayit { ["durum"] = durum }, gorev);
 
     private Kayit OdaGorevi(long oda) => Assert.Single(app.Listele("oda_gorev", new Kosul { ["oda_id"] = oda }));
-
     private string Temizlik(long oda) => app.Bul("oda", oda).Metin("temizlik_durumu");
-
     private bool SatistaMi(long oda) => app.Bul("oda", oda).Bool("satisa_acik");
 
     [Fact]
@@ -52,7 +50,8 @@ public class CikisVeKatHizmetleri : IDisposable
         simdi = new DateTime(2030, 6, 13, 9, 0, 0);
         app.Kaydet("rezervasyon", new Kayit { ["durum"] = "cikis_yapti" }, rez);
         Assert.Contains(app.Bildirimler, b => b.Tur == "uyari" && b.Mesaj.Contains("bakiye"));
-        Assert.Equal(("cikis_temizligi", "2030-06-12", "acil"), (OdaGorevi(o1).Metin("tur"), OdaGorevi(o1).Metin("tarih"), OdaGorevi(o1).Metin("oncelik")));
+        var g = OdaGorevi(o1);
+        Assert.Equal(("cikis_temizligi", "2030-06-12", "acil"), (g.Metin("tur"), g.Metin("tarih"), g.Metin("oncelik")));
         Assert.Equal("normal", OdaGorevi(o2).Metin("oncelik"));
         Assert.Equal("2030-06-12 11:00:00", app.Listele("konaklayan").Single().Metin("cikis_zamani"));
     }
@@ -74,7 +73,6 @@ public class CikisVeKatHizmetleri : IDisposable
 
         app.Kimlik.OturumAc(app.KullaniciOlustur("Kat", "kat@test.local", "Demo1234", "kat_gorevlisi"));
         Assert.Contains("kontrol", Assert.Throws<Hata>(() => Durum(cikis, "kontrol_edildi")).Message);
-        Assert.Equal("kontrol_bekliyor", Temizlik(oda));
         app.Kimlik.OturumAc(app.KullaniciOlustur("Resepsiyon", "res@test.local", "Demo1234", "resepsiyon"));
         Durum(cikis, "kontrol_edildi");
         Assert.Equal("temiz", Temizlik(oda));

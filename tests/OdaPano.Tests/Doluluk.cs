@@ -4,16 +4,17 @@ using Xunit;
 
 namespace OdaPano.Tests;
 
-/// <summary>Doluluk rakamları (<c>Op.DolulukHesap</c>) elle kurulan üç odalı küçük bir tesiste, elle hesaplananla karşılaştırılır.
+/// <summary>Doluluk rakamları (<c>Op.DolulukHesap</c>) üç odalı küçük bir tesiste, elle hesaplananla karşılaştırılır.
 /// Aralık 29.04–02.05.2026 (4 gün): KV 30.04'e kadar %2, 01.05'ten %1; KDV %10.</summary>
 public class Doluluk : IDisposable
 {
     private const string Bas = "2026-04-29", Bit = "2026-05-02";
     private readonly Uygulama app = Ortak.YeniUygulama();
-    private readonly long tipA, tipB;
+    private readonly long tipA, tipB, misafir;
 
     public Doluluk()
     {
+        misafir = app.Kaydet("misafir", new Kayit { ["ad"] = "Ali", ["soyad"] = "Veli" });
         tipA = Tip("A");
         tipB = Tip("B");
         long r1 = Oda("1", tipA), r2 = Oda("2", tipA), r3 = Oda("3", tipB);
@@ -28,12 +29,12 @@ public class Doluluk : IDisposable
 
     public void Dispose() => app.Dispose();
 
-    private long Tip(string ad) => app.Kaydet("oda_tipi", new Kayit { ["ad"] = ad, ["baz_fiyat"] = 1000, ["standart_kisi"] = 2, ["max_kisi"] = 2 });
+    private long Tip(string ad) => app.Kaydet("oda_tipi", new Kayit { ["ad"] = ad });
 
-    private long Oda(string no, long tip) => app.Kaydet("oda", new Kayit { ["oda_no"] = no, ["oda_tipi_id"] = tip, ["satisa_acik"] = 1 });
+    private long Oda(string no, long tip) => app.Kaydet("oda", new Kayit { ["oda_no"] = no, ["oda_tipi_id"] = tip });
 
     private void Rez(long oda, string giris, string cikis, decimal tutar, string durum) =>
-        app.Kaydet("rezervasyon", new Kayit { ["misafir_id"] = app.Kaydet("misafir", new Kayit { ["ad"] = "Ali", ["soyad"] = "Veli" }), ["durum"] = durum }, null,
+        app.Kaydet("rezervasyon", new Kayit { ["misafir_id"] = misafir, ["durum"] = durum }, null,
             new[] { new Kayit { ["oda_id"] = oda, ["giris"] = giris, ["cikis"] = cikis, ["yetiskin"] = 2, ["fiyat_elle"] = 1, ["tutar"] = tutar } });
 
     private void Blok(long oda, string bas, string bit, string kaynak) =>

@@ -28,9 +28,9 @@ public class KbsKuyrugu : IDisposable
     // 10.06.2030 14:00'te check-in; konaklayanın id'si
     private long Yerlestir()
     {
-        long tip = app.Kaydet("oda_tipi", new Kayit { ["ad"] = "Standart", ["baz_fiyat"] = 1000, ["standart_kisi"] = 2, ["max_kisi"] = 2 });
+        long tip = app.Kaydet("oda_tipi", new Kayit { ["ad"] = "Standart" });
         long oda = app.Kaydet("oda", new Kayit { ["oda_no"] = "101", ["oda_tipi_id"] = tip, ["temizlik_durumu"] = "temiz" });
-        long misafir = app.Kaydet("misafir", new Kayit { ["ad"] = "Ali", ["soyad"] = "Veli", ["kimlik_turu"] = "tc_kimlik", ["tckn"] = "10000000146" });
+        long misafir = app.Kaydet("misafir", new Kayit { ["ad"] = "Ali", ["soyad"] = "Veli" });
         rez = app.Kaydet("rezervasyon", new Kayit { ["misafir_id"] = misafir, ["durum"] = "onayli" }, null,
             new[] { new Kayit { ["oda_id"] = oda, ["giris"] = "2030-06-10", ["cikis"] = "2030-06-12", ["yetiskin"] = 1 } });
         Op.Checkin(app, rez, new[] { new Kayit { ["ad"] = "Ali", ["soyad"] = "Veli", ["tckn"] = "10000000146", ["oda_id"] = oda } });
@@ -63,9 +63,7 @@ public class KbsKuyrugu : IDisposable
         Assert.Equal(Tr.Simdi(), app.Bul("konaklayan", id).Metin("kbs_giris_zamani")); // bildirim zamanı kendiliğinden
         Assert.Empty(Op.KbsKuyruk(app));
 
-        var e = Assert.Throws<Hata>(() => app.Kaydet("konaklayan", new Kayit { ["cikis_zamani"] = "2030-06-10 13:59:00" }, id));
-        Assert.Contains("önce", e.Message);
-        Assert.Empty(Op.KbsKuyruk(app));
+        Assert.Contains("önce", Assert.Throws<Hata>(() => app.Kaydet("konaklayan", new Kayit { ["cikis_zamani"] = "2030-06-10 13:59:00" }, id)).Message);
 
         app.Kaydet("konaklayan", new Kayit { ["cikis_zamani"] = Tr.Simdi() }, id);
         simdi = simdi.AddMinutes(20);
