@@ -441,7 +441,7 @@ public static class OnBuroSayfasi
                     app.Kimlik.Izin("tahsilat", "yaz")
                         ? Ui.Buton("Tahsilat", "hayalet", "cuzdan",
                             () => { if (Gezgin.YeniKayit("tahsilat",
-                                new { rezervasyon_id = rid, _gecis = "kalan_odeme" }) is not null) b.Yenile(); })
+                                new { rezervasyon_id = rid, tur = "kalan_odeme" }) is not null) b.Yenile(); })
                         : null,
                     app.Kimlik.Izin("folyo_kalem", "yaz")
                         ? Ui.Buton("Ekstra", "hayalet", "yemek",
