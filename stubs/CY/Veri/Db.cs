@@ -44,10 +44,8 @@ public sealed class Db : IDisposable
         null => DBNull.Value,
         decimal d => (double)d,
         bool b => b ? 1L : 0L,
-        DateTime t => t.ToString(t.TimeOfDay == TimeSpan.Zero ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
         string s => s,
-        IEnumerable e => string.Join(",", e.Cast<object?>().Select(Cevir.Metin)),
-        Enum e => e.ToString(),
+        DateTime or IEnumerable or Enum => Cevir.Metin(v),
         _ => v,
     };
 

@@ -28,13 +28,8 @@ public static class Demo
     /// <summary>Geçerli kontrol haneli T.C. kimlik no (bkz. <see cref="Tr.TcknGecerli"/>).</summary>
     public static string Tckn()
     {
-        int[] h = new int[11];
-        h[0] = (int)Sayi(1, 9);
-        for (int i = 1; i < 9; i++) h[i] = (int)Sayi(0, 9);
-        int tek = h[0] + h[2] + h[4] + h[6] + h[8], cift = h[1] + h[3] + h[5] + h[7];
-        h[9] = ((tek * 7 - cift) % 10 + 10) % 10;
-        h[10] = (tek + cift + h[9]) % 10;
-        return string.Concat(h);
+        string ilk9 = Sayi(1, 9) + Hane(8);
+        return ilk9 + Tr.TcknKontrol(ilk9);
     }
 
     /// <summary>Geçerli kontrol haneli vergi kimlik no (10 hane; GİB algoritması).</summary>

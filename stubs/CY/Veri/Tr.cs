@@ -102,14 +102,19 @@ public static class Tr
     public static string TrBasBuyuk(string? s) => TrBuyuk(AltMetin(s, 0, 1)) + AltMetin(s, 1);
 
     // ---- Kimlik, telefon ----
-    /// <summary>T.C. kimlik no: 11 hane, ilki 0 değil; 10. hane = (tek sıradakiler×7 − çift sıradakiler) mod 10, 11. hane = ilk 10 hanenin toplamı mod 10.</summary>
+    /// <summary>T.C. kimlik no: 11 hane, ilki 0 değil, son iki hane <see cref="TcknKontrol"/>.</summary>
     public static bool TcknGecerli(string? tckn, bool bosGecerli = false)
     {
         if (string.IsNullOrWhiteSpace(tckn)) return bosGecerli;
-        if (tckn.Length != 11 || !tckn.All(char.IsAsciiDigit) || tckn[0] == '0') return false;
-        int H(int i) => tckn[i] - '0';
-        int tek = H(0) + H(2) + H(4) + H(6) + H(8), cift = H(1) + H(3) + H(5) + H(7);
-        return ((tek * 7 - cift) % 10 + 10) % 10 == H(9) && (tek + cift + H(9)) % 10 == H(10);
+        return tckn.Length == 11 && tckn.All(char.IsAsciiDigit) && tckn[0] != '0' && tckn[9..] == TcknKontrol(tckn);
+    }
+
+    /// <summary>İlk 9 haneden iki kontrol hanesi: 10. = (tek sıradakiler×7 − çift sıradakiler) mod 10, 11. = ilk 10 hanenin toplamı mod 10.</summary>
+    internal static string TcknKontrol(string ilk9)
+    {
+        int H(int i) => ilk9[i] - '0';
+        int tek = H(0) + H(2) + H(4) + H(6) + H(8), cift = H(1) + H(3) + H(5) + H(7), on = ((tek * 7 - cift) % 10 + 10) % 10;
+        return string.Concat(on, (tek + cift + on) % 10);
     }
 
     /// <summary>Ülke koduyla yalnız rakamlar: "0532 111 22 33" → "905321112233", "+49 151 …" → "49151…".</summary>

@@ -2,6 +2,7 @@
 // sector's hooks, line rows, settings, notices, the operation log and users.
 using System.Globalization;
 using System.Security.Cryptography;
+using System.Text;
 using CY.Arayuz;
 
 namespace CY.Veri;
@@ -222,7 +223,7 @@ CREATE TABLE IF NOT EXISTS `cy_kayit` (`id` INTEGER PRIMARY KEY, `zaman` TEXT DE
     {
         if (deger is null) Db.Sorgu("DELETE FROM `cy_ayarlar` WHERE `anahtar` = ?", anahtar);
         else Db.Sorgu("INSERT INTO `cy_ayarlar` (`anahtar`, `deger`) VALUES (?, ?) ON CONFLICT(`anahtar`) DO UPDATE SET `deger` = excluded.`deger`",
-            anahtar, deger is bool b ? (b ? "1" : "0") : Cevir.Metin(deger));
+            anahtar, Cevir.Metin(deger));
     }
 
     /// <summary>Sektör ayarı: <c>"sektor_" + anahtar</c>.</summary>
@@ -277,9 +278,11 @@ public sealed class Kimlik
     public bool Giris(string eposta, string sifre)
     {
         var k = app.Db.Satir("SELECT * FROM `cy_kullanici` WHERE `eposta` = ? AND `aktif` = 1", eposta.Trim());
-        string[] ozet = (k?.Metin("sifre_ozet") ?? string.Empty).Split('$');
-        if (k is null || ozet.Length != 2) return false;
-        if (!CryptographicOperations.FixedTimeEquals(Convert.FromBase64String(Uygulama.SifreOzet(sifre, Convert.FromBase64String(ozet[0])).Split('$')[1]), Convert.FromBase64String(ozet[1]))) return false;
+        string saklanan = k?.Metin("sifre_ozet") ?? string.Empty;
+        int tuzSonu = saklanan.IndexOf('$');
+        if (k is null || tuzSonu < 0) return false;
+        string ozet = Uygulama.SifreOzet(sifre, Convert.FromBase64String(saklanan[..tuzSonu]));
+        if (!CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(ozet), Encoding.ASCII.GetBytes(saklanan))) return false;
         Kullanici = k;
         return true;
     }
