@@ -1,5 +1,6 @@
 using CY.Veri;
 using Xunit;
+using static OdaPano.Tests.Ortak;
 using static OdaPano.Tests.Rezervasyon;
 
 namespace OdaPano.Tests;

@@ -9,8 +9,7 @@ public class FaturaVeTahsilat
 {
     private static long Rez(Uygulama app, Kayit misafir)
     {
-        long tip = app.Kaydet("oda_tipi", new Kayit { ["ad"] = "Tip", ["standart_kisi"] = 2, ["max_kisi"] = 2 });
-        long oda = app.Kaydet("oda", new Kayit { ["oda_no"] = "F1", ["oda_tipi_id"] = tip });
+        long oda = Ortak.Oda(app, "F1");
         return app.Kaydet("rezervasyon", new Kayit { ["misafir_id"] = app.Kaydet("misafir", misafir), ["durum"] = "onayli" }, null,
             new[] { new Kayit { ["oda_id"] = oda, ["giris"] = "2030-04-01", ["cikis"] = "2030-04-03", ["fiyat_elle"] = 1, ["tutar"] = 3000 } });
     }

@@ -9,14 +9,14 @@ public class HizliRezervasyon
     private static Dictionary<string, string> Form(Uygulama app, long oda, string giris, string cikis, string kanal = "Telefon / WhatsApp") => new()
     {
         ["oda_id"] = oda.ToString(), ["giris"] = giris, ["cikis"] = cikis,
-        ["kanal_id"] = Rezervasyon.Kanal(app, kanal).ToString(), ["ad"] = "Ayşe", ["soyad"] = "Demir",
+        ["kanal_id"] = Ortak.Kanal(app, kanal).ToString(), ["ad"] = "Ayşe", ["soyad"] = "Demir",
     };
 
     [Fact]
     public void YeniMisafirleRezervasyonAcilir()
     {
         using var app = Ortak.YeniUygulama();
-        var form = Form(app, Rezervasyon.Oda(app, "H1"), "2030-03-01", "2030-03-03");
+        var form = Form(app, Ortak.Oda(app, "H1"), "2030-03-01", "2030-03-03");
         form["telefon"] = "05321112233";
         var rz = app.Bul("rezervasyon", Op.HizliRezervasyon(app, form));
         var m = app.Bul("misafir", rz.Tam("misafir_id"));
@@ -28,7 +28,7 @@ public class HizliRezervasyon
     public void IcalBlogundanAcilanRezervasyonBloguDevralir()
     {
         using var app = Ortak.YeniUygulama();
-        long oda = Rezervasyon.Oda(app, "H2");
+        long oda = Ortak.Oda(app, "H2");
         long blok = app.Kaydet("takvim_blok", new Kayit { ["oda_id"] = oda, ["baslangic"] = "2030-04-10", ["bitis"] = "2030-04-13", ["kaynak"] = "ical", ["ozet"] = "Reserved" });
         Rezervasyon.Oturum(app, "resepsiyon"); // resepsiyon iCal çakışmasını onaylayamaz: kendi bloğu çakışma sayılmamalı
         var form = Form(app, oda, "2030-04-10", "2030-04-13", "Booking.com");
@@ -43,7 +43,7 @@ public class HizliRezervasyon
     public void EksikOdaTarihVeyaKanalReddedilir()
     {
         using var app = Ortak.YeniUygulama();
-        var tam = Form(app, Rezervasyon.Oda(app, "H3"), "2030-05-01", "2030-05-03");
+        var tam = Form(app, Ortak.Oda(app, "H3"), "2030-05-01", "2030-05-03");
         foreach (var (alan, kelime) in new[] { ("oda_id", "tarih"), ("giris", "tarih"), ("cikis", "tarih"), ("kanal_id", "kanal"), ("soyad", "soyad") })
         {
             var eksik = new Dictionary<string, string>(tam);

@@ -54,23 +54,15 @@ public sealed class KanalSenkron : IDisposable
         "BEGIN:VCALENDAR\r\n" + string.Concat(olaylar.Select(o =>
             $"BEGIN:VEVENT\r\nUID:{o.Uid}\r\nDTSTART;VALUE=DATE:{o.Bas}\r\nDTEND;VALUE=DATE:{o.Bit}\r\nSUMMARY:CLOSED\r\nEND:VEVENT\r\n")) + "END:VCALENDAR\r\n";
 
-    private long Oda(string no)
-    {
-        long tip = _app.Kaydet("oda_tipi", new Kayit { ["ad"] = "Tip " + no, ["baz_fiyat"] = 1000, ["standart_kisi"] = 2, ["max_kisi"] = 2, ["min_gece"] = 1 }, null, null, KaydetSecenek.SessizSecenek);
-        return _app.Kaydet("oda", new Kayit { ["oda_no"] = no, ["oda_tipi_id"] = tip, ["birim_turu"] = "oda", ["temizlik_durumu"] = "temiz", ["satisa_acik"] = 1 }, null, null, KaydetSecenek.SessizSecenek);
-    }
-
-    private long Kanal(string ad) => _app.Db.DegerTam("SELECT `id` FROM `kanal` WHERE `ad` = ?", ad);
-
     private Kayit Baglanti(long odaId, string url) => _app.Bul("ical_baglanti", _app.Kaydet("ical_baglanti",
-        new Kayit { ["oda_id"] = odaId, ["kanal_id"] = Kanal("Airbnb"), ["ice_aktarim_url"] = url, ["aktif"] = 1 }));
+        new Kayit { ["oda_id"] = odaId, ["kanal_id"] = Ortak.Kanal(_app, "Airbnb"), ["ice_aktarim_url"] = url, ["aktif"] = 1 }));
 
     private List<Kayit> Bloklar(long bagId) => _app.Db.Satirlar("SELECT * FROM `takvim_blok` WHERE `ical_baglanti_id` = ? ORDER BY `dis_uid`", bagId).ToList();
 
     [Fact]
     public void SenkronEklerTasirVeKalkaniSiler()
     {
-        var bag = Baglanti(Oda("S1"), _adres + "oda.ics");
+        var bag = Baglanti(Ortak.Oda(_app, "S1"), _adres + "oda.ics");
         _ics = Takvim(("a", "20300510", "20300512"), ("b", "20300601", "20300603"));
         var ist = Op.IcalSenkron(_app, bag);
         Assert.Equal((2, 0, 0), (ist.Eklenen, ist.Guncellenen, ist.Silinen));
@@ -94,7 +86,7 @@ public sealed class KanalSenkron : IDisposable
     [Fact]
     public void BasarisizSenkronBaglantiyaYazilirBloklarKalir()
     {
-        var bag = Baglanti(Oda("S2"), _adres + "oda.ics");
+        var bag = Baglanti(Ortak.Oda(_app, "S2"), _adres + "oda.ics");
         _ics = Takvim(("a", "20300510", "20300512"));
         Op.IcalSenkron(_app, bag);
 
@@ -118,9 +110,9 @@ public sealed class KanalSenkron : IDisposable
     [Fact]
     public void DisaVerilenTakvimKendiDolulugunuVeKapatmalariTasir()
     {
-        long odaId = Oda("S3");
+        long odaId = Ortak.Oda(_app, "S3");
         long misafir = _app.Kaydet("misafir", new Kayit { ["ad"] = "Deneme", ["soyad"] = "Misafir", ["kimlik_turu"] = "tc_kimlik", ["tckn"] = "10000000146" }, null, null, KaydetSecenek.SessizSecenek);
-        long Rz(string g, string c) => _app.Kaydet("rezervasyon", new Kayit { ["misafir_id"] = misafir, ["kanal_id"] = Kanal("Telefon / WhatsApp"), ["durum"] = "onayli" }, null,
+        long Rz(string g, string c) => _app.Kaydet("rezervasyon", new Kayit { ["misafir_id"] = misafir, ["kanal_id"] = Ortak.Kanal(_app), ["durum"] = "onayli" }, null,
             new[] { new Kayit { ["oda_id"] = odaId, ["giris"] = g, ["cikis"] = c, ["yetiskin"] = 2 } });
         string dolu = _app.Bul("rezervasyon", Rz("2030-07-01", "2030-07-03")).Metin("rez_no");
         long iptalId = Rz("2030-08-01", "2030-08-03");

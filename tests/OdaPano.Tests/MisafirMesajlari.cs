@@ -13,11 +13,9 @@ public sealed class MisafirMesajlari : IDisposable
 
     private Kayit Rezervasyon(string? dil)
     {
-        long tip = _app.Kaydet("oda_tipi", new Kayit { ["ad"] = "Tip", ["baz_fiyat"] = 1000, ["standart_kisi"] = 2, ["max_kisi"] = 2, ["min_gece"] = 1 }, null, null, KaydetSecenek.SessizSecenek);
-        long oda = _app.Kaydet("oda", new Kayit { ["oda_no"] = "M1", ["oda_tipi_id"] = tip, ["birim_turu"] = "oda", ["temizlik_durumu"] = "temiz", ["satisa_acik"] = 1 }, null, null, KaydetSecenek.SessizSecenek);
+        long oda = Ortak.Oda(_app, "M1");
         long misafir = _app.Kaydet("misafir", new Kayit { ["ad"] = "Deneme", ["soyad"] = "Misafir", ["kimlik_turu"] = "tc_kimlik", ["tckn"] = "10000000146", ["telefon"] = "05321112233", ["dil"] = dil }, null, null, KaydetSecenek.SessizSecenek);
-        long kanal = _app.Db.DegerTam("SELECT `id` FROM `kanal` WHERE `ad` = ?", "Telefon / WhatsApp");
-        return _app.Bul("rezervasyon", _app.Kaydet("rezervasyon", new Kayit { ["misafir_id"] = misafir, ["kanal_id"] = kanal, ["durum"] = "onayli" }, null,
+        return _app.Bul("rezervasyon", _app.Kaydet("rezervasyon", new Kayit { ["misafir_id"] = misafir, ["kanal_id"] = Ortak.Kanal(_app), ["durum"] = "onayli" }, null,
             new[] { new Kayit { ["oda_id"] = oda, ["giris"] = "2030-07-01", ["cikis"] = "2030-07-03", ["yetiskin"] = 2, ["fiyat_elle"] = 1, ["tutar"] = 3000 } }));
     }
 

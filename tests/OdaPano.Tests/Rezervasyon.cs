@@ -1,5 +1,6 @@
 using CY.Veri;
 using Xunit;
+using static OdaPano.Tests.Ortak;
 
 namespace OdaPano.Tests;
 
@@ -7,15 +8,6 @@ namespace OdaPano.Tests;
 public class Rezervasyon : IDisposable
 {
     public void Dispose() => Saat.Kaynak = null;
-
-    // Baz fiyat 1.000, 2 kişi dahil
-    internal static long Oda(Uygulama app, string no, int minGece = 1) => app.Kaydet("oda", new Kayit
-    {
-        ["oda_no"] = no,
-        ["oda_tipi_id"] = app.Kaydet("oda_tipi", new Kayit { ["ad"] = "Tip " + no, ["baz_fiyat"] = 1000, ["standart_kisi"] = 2, ["max_kisi"] = 4, ["min_gece"] = minGece })
-    });
-
-    internal static long Kanal(Uygulama app, string ad = "Telefon / WhatsApp") => app.Db.DegerTam("SELECT `id` FROM `kanal` WHERE `ad` = ?", ad);
 
     internal static long Rz(Uygulama app, long oda, string giris, string cikis, Kayit? ek = null)
     {

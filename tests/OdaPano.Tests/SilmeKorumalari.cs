@@ -11,8 +11,7 @@ public class SilmeKorumalari
 
     private static (long Rez, long Oda) Rez(Uygulama app, long misafir)
     {
-        long tip = app.Kaydet("oda_tipi", new Kayit { ["ad"] = "Tip", ["standart_kisi"] = 2, ["max_kisi"] = 2 });
-        long oda = app.Kaydet("oda", new Kayit { ["oda_no"] = "S" + tip, ["oda_tipi_id"] = tip });
+        long oda = Ortak.Oda(app, "S" + misafir);
         return (app.Kaydet("rezervasyon", new Kayit { ["misafir_id"] = misafir, ["durum"] = "onayli" }, null,
             new[] { new Kayit { ["oda_id"] = oda, ["giris"] = "2030-06-01", ["cikis"] = "2030-06-03", ["fiyat_elle"] = 1, ["tutar"] = 2000 } }), oda);
     }
