@@ -122,7 +122,7 @@ public static class Baslat
         });
     }
 
-    static (UIElement Alan, PasswordBox Kutu) Sifre(string etiket)
+    internal static (UIElement Alan, PasswordBox Kutu) Sifre(string etiket)
     {
         var k = new PasswordBox { MinHeight = 30, Padding = new Thickness(6, 4, 6, 4), VerticalContentAlignment = VerticalAlignment.Center };
         k.SetResourceReference(Control.BorderBrushProperty, "LineBrush");

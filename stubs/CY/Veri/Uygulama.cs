@@ -252,6 +252,9 @@ CREATE TABLE IF NOT EXISTS `cy_kayit` (`id` INTEGER PRIMARY KEY, `zaman` TEXT DE
         return Db.DegerTam("SELECT last_insert_rowid()");
     }
 
+    /// <summary>Kullanıcıyı pasifleştirir ya da yeniden etkinleştirir; pasif kullanıcı oturum açamaz.</summary>
+    public void KullaniciAktif(long id, bool aktif) => Db.Sorgu("UPDATE `cy_kullanici` SET `aktif` = ? WHERE `id` = ?", aktif ? 1 : 0, id);
+
     private const int Tur = 60000;
 
     internal static string SifreOzet(string sifre, byte[] tuz) =>
