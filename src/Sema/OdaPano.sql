@@ -494,7 +494,7 @@ INSERT INTO cy_islem VALUES
 ('rezervasyon','rz_fatura','Fatura','fis','gun-sonu',3),
 ('takvim_blok','blok_rezervasyon','Rezervasyona dönüştür','takvim','doluluk',1),
 ('oda','oda_ical','iCal takvimi (.ics)','takvim','kanal-senkron',1),
-('ical_baglanti','ical_senkron','Senkronize et','yenile','kanal-senkron',1);
+('ical_baglanti','ical_senkron','Kanal senkronunda göster','yenile','kanal-senkron',1);
 
 DROP TABLE IF EXISTS cy_belge;
 CREATE TABLE cy_belge(ad TEXT PRIMARY KEY, tablo TEXT, etiket TEXT, sira INTEGER);

@@ -105,7 +105,6 @@ public sealed class SecimAlani : Alan
     }
 
     public ComboBox Kutu { get; }
-    public IReadOnlyList<SecimOgesi> Secenekler => liste;
     public event EventHandler? Degisti;
 
     /// <summary>Seçili seçeneğin değeri; seçim yoksa ya da "seçilmedi" seçiliyse null.</summary>
@@ -171,7 +170,7 @@ public sealed class TarihAlani : Alan
     }
 }
 
-/// <summary>Ondalık sayı alanı: "1.234,5" (Türkçe) ve "1234.5" biçimlerini okur, en küçük değeri ve basamağı uygular.</summary>
+/// <summary>Ondalık sayı alanı: "1.234,5" (Türkçe: nokta binlik, virgül ondalık) okur, en küçük değeri ve basamağı uygular.</summary>
 public sealed class SayiAlani : Alan
 {
     readonly int basamak;
@@ -210,13 +209,12 @@ public sealed class SayiAlani : Alan
         }
     }
 
-    /// <summary>Virgül varsa Türkçe (nokta binlik), yoksa değişmez kültür (nokta ondalık) olarak okur.</summary>
+    /// <summary>Tutarların gösterildiği Türkçe biçimde okur: "2.500" iki bin beş yüz, "2,5" iki buçuk.</summary>
     public static decimal? Coz(string? metin)
     {
         var s = (metin ?? "").Trim().Replace(" ", "");
         if (s.Length == 0) return null;
-        var kultur = s.Contains(',') ? TrKultur : Inv;
-        return decimal.TryParse(s, NumberStyles.Number, kultur, out var d) ? d : null;
+        return decimal.TryParse(s, NumberStyles.Number, TrKultur, out var d) ? d : null;
     }
 }
 

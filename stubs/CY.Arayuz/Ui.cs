@@ -144,7 +144,8 @@ public static class Ui
         var sv = new ScrollViewer { Content = icerik, HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Disabled };
         sv.PreviewMouseWheel += (_, e) =>
         {
-            if (e.Handled || VisualTreeHelper.GetParent(sv) is not UIElement ust) return;
+            // Açık açılır liste (ör. satırdaki oda seçimi) fareyi tutar; tekerlek kendi listesini kaydırır.
+            if (e.Handled || Mouse.Captured is ComboBox { IsDropDownOpen: true } || VisualTreeHelper.GetParent(sv) is not UIElement ust) return;
             e.Handled = true;
             ust.RaiseEvent(new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta) { RoutedEvent = UIElement.MouseWheelEvent, Source = sv });
         };
@@ -178,7 +179,8 @@ public static class Ui
                 var h = new Border
                 {
                     BorderThickness = new Thickness(0, kalin ? 1 : 0, 0, 1),
-                    Padding = new Thickness(i == 0 ? 16 : 8, 7, i == s.Count - 1 ? 16 : 8, 7),
+                    Padding = g.ColumnDefinitions[i].Width is { IsAbsolute: true, Value: < 60 } ? new Thickness(4, 7, 4, 7) // dar sabit sütun içeriğini taşısın
+                        : new Thickness(i == 0 ? 16 : 8, 7, i == s.Count - 1 ? 16 : 8, 7),
                     Child = Hucre(i < hucreler.Count ? hucreler[i] : null, s[i], baslik, kalin),
                 };
                 Boya(h, Border.BorderBrushProperty, "LineBrush");

@@ -41,7 +41,7 @@ public class DemoVeBelgeler
     {
         var r = App.Listele("rezervasyon", new Kosul { ["durum"] = "cikis_yapti" }, "id ASC").First(x => App.Say("folyo_kalem", new Kosul { ["rezervasyon_id"] = x.Id }) > 0
             && App.Say("konaklayan", new Kosul { ["rezervasyon_id"] = x.Id }) > 0);
-        string metin = BelgeServisi.Olustur(App, belge, r.Id).Metin();
+        string metin = BelgeServisi.Olustur(App, belge, r.Id).Html();
         Assert.Contains(r.Metin("rez_no"), metin);
         var misafir = App.Bul("misafir", r.Tam("misafir_id"))!;
         Assert.Contains(misafir.Metin("soyad"), metin);
@@ -55,7 +55,7 @@ public class DemoVeBelgeler
     public void MakbuzTahsilatinTutariniVeNumarasiniTasir()
     {
         var t = App.Listele("tahsilat", new Kosul { ["tur !="] = "iade" }, "id ASC", 1).Single();
-        string metin = BelgeServisi.Olustur(App, "makbuz", t.Id).Metin();
+        string metin = BelgeServisi.Olustur(App, "makbuz", t.Id).Html();
         Assert.False(t.Bos("makbuz_no"));
         Assert.Contains(t.Metin("makbuz_no"), metin);
         Assert.Contains(Tr.Yaziyla(t.Ondalik("net_tutar")), metin);

@@ -108,6 +108,14 @@ public sealed class KanalSenkron : IDisposable
     }
 
     [Fact]
+    public void KatlanmisSatirVeBitissizEtkinlikOkunur()
+    {
+        // RFC 5545: boşlukla başlayan satır öncekinin devamıdır; DTEND yoksa etkinlik bir gecedir
+        var o = Assert.Single(Op.IcalAyristir("BEGIN:VCALENDAR\r\nBEGIN:VEVENT\r\nUID:uzun-\r\n kimlik\r\nDTSTART;VALUE=DATE:20300510\r\nSUMMARY:Airbnb (Not\r\n  available)\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n"));
+        Assert.Equal(("uzun-kimlik", "2030-05-10", "2030-05-11", "Airbnb (Not available)"), (o.Uid, o.Baslangic, o.Bitis, o.Ozet));
+    }
+
+    [Fact]
     public void DisaVerilenTakvimKendiDolulugunuVeKapatmalariTasir()
     {
         long odaId = Ortak.Oda(_app, "S3");

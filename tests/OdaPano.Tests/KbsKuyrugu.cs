@@ -45,6 +45,10 @@ public class KbsKuyrugu : IDisposable
         Assert.Equal(("giris", 45L), Bekleyen());
         Bildirildi(id, "giris");
         Assert.Empty(Op.KbsKuyruk(app));
+        // KBS girişi reddetti: bekleyen çıkış olmadan da giriş olarak kuyruğa döner
+        app.Kaydet("konaklayan", new Kayit { ["kbs_giris_durumu"] = "hata" }, id, null, KaydetSecenek.SessizSecenek);
+        Assert.Equal(("giris", 45L), Bekleyen());
+        Bildirildi(id, "giris");
 
         simdi = new DateTime(2030, 6, 12, 10, 0, 0);
         app.Kaydet("rezervasyon", new Kayit { ["durum"] = "cikis_yapti" }, rez); // kimliksiz kurulum: açık bakiyeyle çıkabilir

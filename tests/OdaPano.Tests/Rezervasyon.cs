@@ -47,6 +47,19 @@ public class Rezervasyon : IDisposable
     }
 
     [Fact]
+    public void KapatmaCikisGunuBaslayabilirKonaklamaIcindeResepsiyonKapatamaz()
+    {
+        using var app = Ortak.YeniUygulama();
+        long oda = Oda(app, "K1");
+        Rz(app, oda, "2030-05-01", "2030-05-04");
+        Oturum(app, "resepsiyon");
+        Kayit Kapatma(string bas, string bit) => new() { ["oda_id"] = oda, ["baslangic"] = bas, ["bitis"] = bit, ["kaynak"] = "manuel_kapatma" };
+        Assert.Contains("rezervasyon var", Assert.Throws<Hata>(() => app.Kaydet("takvim_blok", Kapatma("2030-05-03", "2030-05-06"))).Message);
+        app.Kaydet("takvim_blok", Kapatma("2030-05-04", "2030-05-06"));
+        Assert.Equal(1, app.Say("takvim_blok", new Kosul()));
+    }
+
+    [Fact]
     public void ResepsiyonIndirimSiniriniAsamaz()
     {
         using var app = Ortak.YeniUygulama();

@@ -31,6 +31,7 @@ public static class Gezgin
     static void Goster(string ad, object? p, Dictionary<string, Func<Uygulama, SayfaBaglami, object?>> govdeler, string on)
     {
         if (!govdeler.TryGetValue(ad, out var govde)) { Bildir("hata", "Sayfa bulunamadı: " + ad); return; }
+        KayitFormu.HepsiniKapat();
         var b = new SayfaBaglami(ad, Parametreler(p));
         b.Yenileyici = () => Pencere?.Yenile(b);
         Pencere?.Goster(on + ad, Baslik(ad), () => govde(App, b), b);
@@ -58,6 +59,7 @@ public static class Gezgin
     public static void Liste(string tablo, object? filtre = null)
     {
         if (!Okuyabilir(tablo) || App.Sema.Tablo(tablo) is not { } t) return;
+        KayitFormu.HepsiniKapat();
         var liste = new KayitListesi(App, tablo, MetinSozlugu(filtre));
         Pencere?.Goster("t:" + tablo, t.Etiket, liste.Ciz, liste, kaydir: false);
     }

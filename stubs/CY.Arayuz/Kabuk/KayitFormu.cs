@@ -34,9 +34,16 @@ internal sealed class KayitFormu : Window
         f.Owner = Gezgin.EtkinPencere();
         if (f.Owner is null) f.WindowStartupLocation = WindowStartupLocation.CenterScreen;
         acik.Add(f);
+        f.Closed += (_, _) => acik.Remove(f);
         try { f.ShowDialog(); }
         finally { acik.Remove(f); }
         return f.sonuc;
+    }
+
+    /// <summary>Açık kayıt formlarını (en son açılandan başlayarak) kapatır: ana penceredeki gezinti görünsün.</summary>
+    internal static void HepsiniKapat()
+    {
+        for (int i = acik.Count - 1; i >= 0; i--) acik[i].Close();
     }
 
     /// <summary>Yeni kaydın boş alanlarına şemadaki sabit kolon varsayılanları (ör. satışa açık 1); ifadeler veritabanına kalır.</summary>
@@ -288,7 +295,7 @@ internal sealed class KayitFormu : Window
             foreach (var h in hucreler.Append(son ?? new Border()))
             {
                 g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(i < alanlar.Count ? Genislik(alanlar[i]) : 44) });
-                if (h is FrameworkElement f) f.Margin = new Thickness(0, 0, 6, 0);
+                if (h is FrameworkElement f) f.Margin = new Thickness(0, 0, i < alanlar.Count ? 6 : 0, 0);
                 Grid.SetColumn(h, i++);
                 g.Children.Add(h);
             }

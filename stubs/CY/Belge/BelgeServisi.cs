@@ -15,8 +15,8 @@ public static class BelgeBicim
     /// <summary>Kullanıcı metnini işaretleme olarak okunmayacak hale getirir (HTML'i yazıcı zaten kodlar).</summary>
     public static string Kacis(string? metin) => (metin ?? "").Replace("\\", "\\\\").Replace("*", "\\*");
 
-    /// <summary>İşaretlemeyi çözer: HTML ya da düz metin.</summary>
-    internal static string Coz(string? metin, bool html)
+    /// <summary>İşaretlemeyi HTML'e çözer.</summary>
+    internal static string Coz(string? metin)
     {
         var b = new StringBuilder();
         bool kalin = false;
@@ -28,14 +28,14 @@ public static class BelgeBicim
             else if (c == '*' && i + 1 < s.Length && s[i + 1] == '*')
             {
                 i++;
-                if (html) b.Append((kalin = !kalin) ? "<b>" : "</b>");
+                b.Append((kalin = !kalin) ? "<b>" : "</b>");
                 continue;
             }
             else if (c == '\r') continue;
-            else if (c == '\n') { b.Append(html ? "<br>" : "\n"); continue; }
-            b.Append(!html ? c.ToString() : c switch { '&' => "&amp;", '<' => "&lt;", '>' => "&gt;", '"' => "&quot;", _ => c.ToString() });
+            else if (c == '\n') { b.Append("<br>"); continue; }
+            b.Append(c switch { '&' => "&amp;", '<' => "&lt;", '>' => "&gt;", '"' => "&quot;", _ => c.ToString() });
         }
-        if (html && kalin) b.Append("</b>");
+        if (kalin) b.Append("</b>");
         return b.ToString();
     }
 }

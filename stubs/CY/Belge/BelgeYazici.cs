@@ -1,5 +1,5 @@
 // Stand-in for the maker's CY framework (CY.Belge.BelgeYazici): the maker renders PDF; this stand-in builds an HTML
-// document that prints (or saves as PDF) from any browser, plus its plain text for tests.
+// document that prints (or saves as PDF) from any browser.
 using System.Globalization;
 using System.Text;
 
@@ -9,7 +9,7 @@ namespace CY.Belge;
 /// <see cref="BelgeBicim.Kacis"/> ile kaçışlanır. İç içe bloklar (Kutu, IkiSutun) aynı yazıcıya yazar.</summary>
 public class BelgeYazici
 {
-    readonly StringBuilder h = new(), m = new();
+    readonly StringBuilder h = new();
 
     public string Firma { get; }
     public string Baslik { get; }
@@ -19,21 +19,15 @@ public class BelgeYazici
     public BelgeYazici(string firma, string baslik, string? altBaslik = null, DateTime? tarih = null)
     {
         (Firma, Baslik, AltBaslik, Tarih) = (firma, baslik, altBaslik, tarih);
-        foreach (var s in new[] { firma, baslik, altBaslik, tarih?.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture) })
-            if (!string.IsNullOrEmpty(s)) m.Append(s).Append('\n');
-        m.Append('\n');
     }
 
-    static string H(string? metin) => BelgeBicim.Coz(metin, true);
-    static string D(string? metin) => BelgeBicim.Coz(metin, false);
+    static string H(string? metin) => BelgeBicim.Coz(metin);
     static string Duz(string? metin) => H(BelgeBicim.Kacis(metin));
-    void Satir(string metin) => m.Append(metin).Append('\n');
 
     public void Paragraf(string metin, Hiza hiza, bool soluk, float boyut)
     {
         string yon = hiza switch { Hiza.Orta => "center", Hiza.Son => "right", _ => "left" };
         h.Append($"<p style=\"text-align:{yon};font-size:{boyut.ToString(CultureInfo.InvariantCulture)}pt\"{(soluk ? " class=\"soluk\"" : "")}>{H(metin)}</p>\n");
-        Satir(D(metin));
     }
 
     public void IkiSutun(Action<BelgeYazici> sol, Action<BelgeYazici> sag)
@@ -48,7 +42,6 @@ public class BelgeYazici
     public void Kutu(string baslik, Action<BelgeYazici> icerik)
     {
         h.Append($"<div class=\"kutu\"><h3>{H(baslik)}</h3>\n");
-        Satir("[" + D(baslik) + "]");
         icerik(this);
         h.Append("</div>\n");
     }
@@ -56,7 +49,6 @@ public class BelgeYazici
     public void Bolum(string baslik)
     {
         h.Append($"<h2>{H(baslik)}</h2>\n");
-        Satir("\n" + D(baslik));
     }
 
     /// <summary>Etiket–değer çiftleri; <paramref name="sutun"/> çift yan yana.</summary>
@@ -68,7 +60,6 @@ public class BelgeYazici
         for (int i = 0; i < l.Count; i += sutun)
             h.Append("<tr>").AppendJoin("", l.Skip(i).Take(sutun).Select(x => $"<th>{H(x.Etiket)}</th><td>{H(x.Deger)}</td>")).Append("</tr>\n");
         h.Append("</table>\n");
-        foreach (var x in l) Satir(D(x.Etiket) + ": " + D(x.Deger));
     }
 
     /// <summary>Tablo. <paramref name="sola"/> adına karşın sağa hizalanan (sayısal) sütunların 0 tabanlı sıralarıdır.</summary>
@@ -77,12 +68,8 @@ public class BelgeYazici
         var sag = new HashSet<int>(sola ?? []);
         string S(int i) => sag.Contains(i) ? " class=\"sag\"" : "";
         h.Append("<table class=\"liste\"><thead><tr>").AppendJoin("", basliklar.Select((b, i) => $"<th{S(i)}>{H(b)}</th>")).Append("</tr></thead><tbody>\n");
-        Satir(string.Join(" | ", basliklar.Select(D)));
         foreach (var r in satirlar)
-        {
             h.Append("<tr>").AppendJoin("", r.Select((c, i) => $"<td{S(i)}>{H(c)}</td>")).Append("</tr>\n");
-            Satir(string.Join(" | ", r.Select(c => D(c).Replace('\n', ' '))));
-        }
         h.Append("</tbody></table>\n");
     }
 
@@ -91,17 +78,13 @@ public class BelgeYazici
     {
         h.Append("<table class=\"toplam\">\n");
         foreach (var (e, d) in satirlar)
-        {
             h.Append($"<tr><th>{H(e)}</th><td>{H(d)}</td></tr>\n");
-            Satir(D(e) + ": " + D(d));
-        }
         h.Append("</table>\n");
     }
 
     public void Not(string metin)
     {
         h.Append($"<div class=\"not\">{H(metin)}</div>\n");
-        Satir(D(metin));
     }
 
     public void Imzalar(IEnumerable<string> basliklar) => Imzalar(basliklar.Select(b => new Imza(b, null, null)));
@@ -111,15 +94,9 @@ public class BelgeYazici
     {
         h.Append("<div class=\"imzalar\">");
         foreach (var i in imzalar)
-        {
             h.Append($"<div><b>{Duz(i.Baslik)}</b><div class=\"cizgi\"></div>{Duz(i.Ad)}<br><small>{Duz(i.AltYazi)}</small></div>");
-            Satir(string.Join(" — ", new[] { i.Baslik, i.Ad, i.AltYazi }.Where(x => !string.IsNullOrEmpty(x))) + ": ________");
-        }
         h.Append("</div>\n");
     }
-
-    /// <summary>Gövdenin düz metni (üst bilgi dahil, işaretlemesiz).</summary>
-    public string Metin() => m.ToString();
 
     /// <summary>Yazdırılabilir tam HTML belgesi (A4).</summary>
     public string Html() => $$"""
