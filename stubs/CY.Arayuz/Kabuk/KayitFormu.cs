@@ -34,7 +34,6 @@ internal sealed class KayitFormu : Window
         f.Owner = Gezgin.EtkinPencere();
         if (f.Owner is null) f.WindowStartupLocation = WindowStartupLocation.CenterScreen;
         acik.Add(f);
-        f.Closed += (_, _) => acik.Remove(f);
         try { f.ShowDialog(); }
         finally { acik.Remove(f); }
         return f.sonuc;
@@ -138,7 +137,7 @@ internal sealed class KayitFormu : Window
         arac.Children.Clear();
         foreach (var i in app.Sema.Islemler(tablo))
             if (!app.Davranis.IslemKosullari.TryGetValue((tablo, i.Ad), out var kosul) || kosul(k, app))
-                arac.Children.Add(Ui.Buton(i.Etiket, "ikincil", i.Ikon, () => { Close(); Gezgin.Sayfa(i.Sayfa, new { v = tablo, id }); }));
+                arac.Children.Add(Ui.Buton(i.Etiket, "ikincil", i.Ikon, () => Gezgin.Sayfa(i.Sayfa, new { v = tablo, id })));
         foreach (var b in app.Sema.Belgeler(tablo))
             if (!app.Davranis.BelgeKosullari.TryGetValue(b.Ad, out var kosul) || kosul(k, app))
                 arac.Children.Add(Ui.Buton(b.Etiket, "hayalet", "yazdir", () => Gezgin.Yazdir(tablo, id, b.Ad)));
