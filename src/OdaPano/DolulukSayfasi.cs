@@ -338,7 +338,7 @@ public static class DolulukSayfasi
         void Kaydet()
         {
             var ham = Hamur();
-            if (!app.Kimlik.Izin("rezervasyon", "yaz")) { Sakla(ham, ""); b.Yenile(); return; }
+            if (!app.Kimlik.Izin("rezervasyon", "yaz")) { Sakla(ham, "Bu işlem için yetkiniz yok. Yöneticinizle görüşün."); b.Yenile(); return; }
             try
             {
                 var yeni = Op.HizliRezervasyon(app, ham);

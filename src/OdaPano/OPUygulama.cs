@@ -65,7 +65,7 @@ public sealed class OdaPanoSektoru : ArayuzSektoru
         d.KaydetOnce("oda", (k, eski, app, kalemler) =>
         {
             if (k.Metin("birim_turu") != "kiralik_konut")
-                k["izin_belge_no"] = k["izin_belge_no"];
+                k["izin_belge_no"] = null;
             return k;
         });
 
