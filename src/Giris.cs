@@ -1,6 +1,4 @@
-#if !PAKETLEME_ASAMASI
 using CY.Arayuz;
-using CY.Veri;
 
 namespace OdaPano;
 
@@ -12,4 +10,3 @@ public static class Giris
             new OdaPanoSektoru(),
             args);
 }
-#endif

@@ -296,7 +296,7 @@ public sealed class OdaPanoSektoru : ArayuzSektoru
                                                        : k.Metin("oncelik") == "acil" ? "kirmizi" : null);
 
         // ===== Tesis belgeleri =====
-        d.Sanal("tesis_belge", "kalan_gun", (k, app) => k.Bos("bitis") ? null : (object)Op.GunFark(Tr.Bugun(), k.Metin("bitis")));
+        d.Sanal("tesis_belge", "kalan_gun", (k, app) => k.Bos("bitis") ? null : Op.GunFark(Tr.Bugun(), k.Metin("bitis")));
         d.KaydetOnce("tesis_belge", (b, eski, app, kalemler) =>
         {
             if (b.Metin("belge_turu") == "izin_7464" && b.Bos("oda_id")) throw new Hata("7464 izin belgesi konut bazlıdır; üniteyi seçin.");
@@ -334,7 +334,7 @@ public sealed class OdaPanoSektoru : ArayuzSektoru
     }
 
     /// <inheritdoc />
-    public override System.Collections.Generic.IEnumerable<EkranSenaryosu> EkranSenaryolari(Uygulama app)
+    public override IEnumerable<EkranSenaryosu> EkranSenaryolari(Uygulama app)
     {
         string bugun = Tr.Bugun();
 

@@ -168,8 +168,8 @@ public static class Op
         int kes = adlar.IndexOf("<<", StringComparison.Ordinal);
         string soyad = kes >= 0 ? adlar.Substring(0, kes) : adlar;
         string ad = kes < 0 ? string.Empty : adlar.Substring(kes + 2);
-        string adsoyad = Regex.Replace(ad.Replace('<', ' '), @"\s+", " ").Trim();
-        string soyad2 = soyad.Replace('<', ' ').Trim();
+        string temizAd = Regex.Replace(ad.Replace('<', ' '), @"\s+", " ").Trim();
+        string temizSoyad = soyad.Replace('<', ' ').Trim();
         string belge = l2.Substring(0, 9);
         string ulke = l2.Substring(10, 3).TrimEnd('<');
         if (ulke == "D") ulke = "DEU"; // Almanya MRZ'de "D" koduyla yazılır
@@ -181,7 +181,7 @@ public static class Op
             ["genel"] = MrzKontrol(l2.Substring(0, 10) + l2.Substring(13, 7) + l2.Substring(21, 22)) == Hane(l2[43]),
         };
         string uyr = ulke.ToLowerInvariant();
-        return new MrzSonucu(adsoyad, soyad2, belge.TrimEnd('<'), ulke, Ulkeler.ContainsKey(uyr) ? uyr : "diger", MrzTarihi(dogum, true), MrzTarihi(gecerlilik, false), l2[20] == 'F' ? "kadin" : l2[20] == 'M' ? "erkek" : null, kontrol);
+        return new MrzSonucu(temizAd, temizSoyad, belge.TrimEnd('<'), ulke, Ulkeler.ContainsKey(uyr) ? uyr : "diger", MrzTarihi(dogum, true), MrzTarihi(gecerlilik, false), l2[20] == 'F' ? "kadin" : l2[20] == 'M' ? "erkek" : null, kontrol);
     }
 
     /// <summary>T.C. kimlik ya da belge numarasıyla kayıtlı misafiri bulur.</summary>
@@ -272,7 +272,7 @@ public static class Op
     public static List<Kayit> KbsKuyruk(Uygulama app)
     {
         var kuyruk = new List<Kayit>();
-        foreach (Kayit k in app.Db.Satirlar("SELECT * FROM `konaklayan` WHERE `kbs_giris_durumu` IN ('bekliyor','hata') OR `kbs_cikis_durumu` = 'bekliyor' ORDER BY `giris_zamani` ASC, `id` ASC", Array.Empty<object>()))
+        foreach (Kayit k in app.Db.Satirlar("SELECT * FROM `konaklayan` WHERE `kbs_giris_durumu` IN ('bekliyor','hata') OR `kbs_cikis_durumu` = 'bekliyor' ORDER BY `giris_zamani` ASC, `id` ASC"))
         {
             string d = k.Metin("kbs_giris_durumu");
             k["bildirim"] = d == "bekliyor" || d == "hata" ? "giris" : "cikis";
@@ -979,30 +979,30 @@ public static class Op
 
     // ============================================================ blok / otomatik mesaj
 
-    public static CY.Veri.Kayit BlokOnce(CY.Veri.Kayit b, CY.Veri.Kayit? eski, CY.Veri.Uygulama app)
+    public static Kayit BlokOnce(Kayit b, Kayit? eski, Uygulama app)
     {
-        string ms = Gun(b["baslangic"]), me = Gun(b["bitis"]);
-        if (ms.Length > 0 && (me.Length == 0 || me == ms) && b.Metin("kaynak") != "ical") { me = GunEkle(ms, 1); b["bitis"] = me; }
-        if (ms.Length == 0 || me.Length == 0 || string.CompareOrdinal(me, ms) <= 0) throw new CY.Veri.Hata("Bitiş (çıkış günü) başlangıçtan sonra olmalıdır.");
+        string bas = Gun(b["baslangic"]), bit = Gun(b["bitis"]);
+        if (bas.Length > 0 && (bit.Length == 0 || bit == bas) && b.Metin("kaynak") != "ical") { bit = GunEkle(bas, 1); b["bitis"] = bit; }
+        if (bas.Length == 0 || bit.Length == 0 || string.CompareOrdinal(bit, bas) <= 0) throw new Hata("Bitiş (çıkış günü) başlangıçtan sonra olmalıdır.");
         long? haric = eski?.Id;
         if (b.Metin("kaynak") == "ical") { b["cakisma_var"] = BlokCakismalari(app, b, haric).Count > 0 ? 1 : 0; return b; }
         b["cakisma_var"] = 0;
-        var cak = Cakismalar(app, b.Tam("oda_id"), ms, me, null, haric).Where(c => c.Tur == "rezervasyon").ToList();
+        var cak = Cakismalar(app, b.Tam("oda_id"), bas, bit, null, haric).Where(c => c.Tur == "rezervasyon").ToList();
         if (cak.Count > 0)
         {
             string msg = "Bu tarihlerde odada rezervasyon var: " + string.Join(", ", cak.Select(c => c.Etiket)) + ".";
-            if (!Yetkili(app)) throw new CY.Veri.Hata(msg + " Önce rezervasyonu başka odaya taşıyın.");
+            if (!Yetkili(app)) throw new Hata(msg + " Önce rezervasyonu başka odaya taşıyın.");
             app.Bildir("uyari", msg + " Kapatma yönetici onayıyla kaydedildi.");
         }
         return b;
     }
 
     /// <summary>Mesaj şablonlarındaki <c>{…}</c> değişkenlerinin rezervasyona göre değerleri.</summary>
-    public static Dictionary<string, string> MesajDegiskenler(CY.Veri.Uygulama app, CY.Veri.Kayit r)
+    public static Dictionary<string, string> MesajDegiskenler(Uygulama app, Kayit r)
     {
-        var misafir = app.Bul("misafir", r.Tam("misafir_id")) ?? new CY.Veri.Kayit();
-        var kalemler = r.Bos("id") ? new List<CY.Veri.Kayit>() : app.Kalemler("rezervasyon", r.Id);
-        var oda = kalemler.Count > 0 ? app.Bul("oda", kalemler[0].Tam("oda_id")) ?? new CY.Veri.Kayit() : new CY.Veri.Kayit();
+        var misafir = app.Bul("misafir", r.Tam("misafir_id")) ?? new Kayit();
+        var kalemler = r.Bos("id") ? new List<Kayit>() : app.Kalemler("rezervasyon", r.Id);
+        var oda = kalemler.Count > 0 ? app.Bul("oda", kalemler[0].Tam("oda_id")) ?? new Kayit() : new Kayit();
         return new Dictionary<string, string>
         {
             ["{ad}"] = misafir.Metin("ad"),
@@ -1036,9 +1036,9 @@ public static class Op
         return "https://wa.me/" + (t.Length >= 10 ? t : string.Empty) + "?text=" + Uri.EscapeDataString(metin);
     }
 
-    public static List<CY.Veri.Kayit> RezSablonlari(CY.Veri.Uygulama app, CY.Veri.Kayit r)
+    public static List<Kayit> RezSablonlari(Uygulama app, Kayit r)
     {
-        string dil = (app.Bul("misafir", r.Tam("misafir_id")) ?? new CY.Veri.Kayit()).MetinVeyaNull("dil") ?? "tr";
+        string dil = (app.Bul("misafir", r.Tam("misafir_id")) ?? new Kayit()).MetinVeyaNull("dil") ?? "tr";
         string[] olaylar = r.Metin("durum") switch
         {
             "opsiyon" => new[] { "kapora_talebi", "rezervasyon_onayi" },
@@ -1048,7 +1048,7 @@ public static class Op
             "iptal" or "no_show" => new[] { "iptal_onayi" },
             _ => Array.Empty<string>(),
         };
-        var sonuc = new List<CY.Veri.Kayit>();
+        var sonuc = new List<Kayit>();
         foreach (string o in olaylar)
         {
             var s = app.Db.Satir("SELECT * FROM `mesaj_sablonu` WHERE `olay` = ? AND `dil` = ? AND `aktif` = 1 ORDER BY `id`", o, dil)
@@ -1061,11 +1061,11 @@ public static class Op
     // ============================================================ oda durumu / doluluk
 
     /// <summary>Odanın bugünkü durum etiketi.</summary>
-    public static string OdaDurumBugun(CY.Veri.Uygulama app, long odaId)
+    public static string OdaDurumBugun(Uygulama app, long odaId)
     {
         string bugun = Tr.Bugun();
         const string sql = "SELECT r.`durum`, k.`giris`, k.`cikis` FROM `rezervasyon_oda` k JOIN `rezervasyon` r ON r.`id` = k.`rezervasyon_id` WHERE k.`oda_id` = ? AND k.`giris` <= ? AND k.`cikis` >= ? AND r.`durum` IN ('opsiyon','onayli','giris_yapti') ORDER BY k.`giris` DESC";
-        CY.Veri.Kayit? s = app.Db.Satir(sql, odaId, bugun, bugun);
+        Kayit? s = app.Db.Satir(sql, odaId, bugun, bugun);
         if (s == null) return "Boş";
         if (s.Metin("durum") == "giris_yapti") return Gun(s["cikis"]) == bugun ? "Bugün çıkış" : "Dolu";
         return Gun(s["giris"]) == bugun ? "Bugün giriş" : (Gun(s["cikis"]) == bugun ? "Boş" : "Gelmedi");
@@ -1081,7 +1081,7 @@ public static class Op
         var db = app.Db;
         string son = GunEkle(bit, 1);
         string tipSart = tipId > 0L ? " AND o.`oda_tipi_id` = " + tipId.Value.ToString(Inv) : string.Empty;
-        long odaSayisi = db.DegerTam("SELECT COUNT(*) FROM `oda` o WHERE 1 = 1" + tipSart, Array.Empty<object>());
+        long odaSayisi = db.DegerTam("SELECT COUNT(*) FROM `oda` o WHERE 1 = 1" + tipSart);
         int gunSayisi = GunFark(bas, son);
         long kapali = 0L;
         foreach (Kayit b in db.Satirlar("SELECT b.`baslangic`, b.`bitis` FROM `takvim_blok` b JOIN `oda` o ON o.`id` = b.`oda_id` WHERE b.`kaynak` IN ('manuel_kapatma','bakim','sahip_kullanimi') AND b.`baslangic` < ? AND b.`bitis` > ?" + tipSart, son, bas))
