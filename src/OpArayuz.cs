@@ -71,8 +71,8 @@ namespace OdaPano
 		public static UIElement RezDetay(Kayit r, Uygulama app)
 		{
 			long id = r.Id;
-			var jMi = app.Kimlik.RolIzinli(new[] { "muhasebe" });
-			var stl = new List<UIElement>
+			var muhasebeMi = app.Kimlik.RolIzinli(new[] { "muhasebe" });
+			var istatistikler = new List<UIElement>
 			{
 				Ui.Istatistik("Genel toplam", Tr.ParaBicim(r.Ondalik("genel_toplam")), "para", "mavi",
 					"Konaklama " + Tr.ParaBicim(r.Ondalik("konaklama_tutari")) + (r.Ondalik("ekstra_toplam") > 0 ? " + ekstra " + Tr.ParaBicim(r.Ondalik("ekstra_toplam")) : "")),
@@ -83,13 +83,13 @@ namespace OdaPano
 					r.Ondalik("bakiye") > 0.009m ? "kirmizi" : (r.Ondalik("bakiye") < -0.009m ? "turuncu" : "yesil"),
 					r.Ondalik("bakiye") < -0.009m ? "Fazla ödeme — iade edin" : null),
 			};
-			if (jMi) stl.Add(Ui.Istatistik("Net gelir", Tr.ParaBicim(r.Ondalik("net_gelir")), "artis", "mor",
+			if (muhasebeMi) istatistikler.Add(Ui.Istatistik("Net gelir", Tr.ParaBicim(r.Ondalik("net_gelir")), "artis", "mor",
 					"Komisyon " + Tr.ParaBicim(r.Ondalik("komisyon_tutari")) + " (%" + Tr.SayiKisa(r["komisyon_orani"], 4) + ")"));
-			var ust = Ui.Dikey(10, Ui.Izgara(stl, 2));
+			var ust = Ui.Dikey(10, Ui.Izgara(istatistikler, 2));
 
 			var araclar = new WrapPanel();
-			bool stl2 = app.Kimlik.Izin("tahsilat", "yaz");
-			if (stl2 && r.Metin("durum") != "cikis_yapti" || r.Ondalik("bakiye") != 0 && stl2)
+			bool tahsilatYazabilir = app.Kimlik.Izin("tahsilat", "yaz");
+			if (tahsilatYazabilir && r.Metin("durum") != "cikis_yapti" || r.Ondalik("bakiye") != 0 && tahsilatYazabilir)
 				araclar.Children.Add(Ui.Buton("Tahsilat / kapora al", "ikincil", "cuzdan", () => Gezgin.YeniKayit("tahsilat", new { rezervasyon_id = id })));
 			if (app.Kimlik.Izin("folyo_kalem", "yaz")
 				&& r.Metin("durum") is "onayli" or "giris_yapti" or "cikis_yapti")
@@ -98,17 +98,17 @@ namespace OdaPano
 			if (araclar.Children.Count > 0) ust.Children.Add(araclar);
 
 			// Konaklayanlar
-			var kslar = app.Db.Satirlar("SELECT * FROM `konaklayan` WHERE `rezervasyon_id` = ?", id);
-			if (kslar.Count > 0)
+			var konaklayanlar = app.Db.Satirlar("SELECT * FROM `konaklayan` WHERE `rezervasyon_id` = ?", id);
+			if (konaklayanlar.Count > 0)
 			{
-				int kbsBekleyen = kslar.Count(k => k.Metin("kbs_giris_durumu") is "bekliyor" or "hata" || k.Metin("kbs_cikis_durumu") == "bekliyor");
+				int kbsBekleyen = konaklayanlar.Count(k => k.Metin("kbs_giris_durumu") is "bekliyor" or "hata" || k.Metin("kbs_cikis_durumu") == "bekliyor");
 				var wp = new WrapPanel();
-				wp.Children.Add(Ui.Rozet(kslar.Count + " konaklayan", "mavi"));
+				wp.Children.Add(Ui.Rozet(konaklayanlar.Count + " konaklayan", "mavi"));
 				if (kbsBekleyen > 0)
 				{
-					var kr = Ui.Rozet(kbsBekleyen + " KBS bildirimi bekliyor", "kirmizi");
-					kr.Margin = new Thickness(6, 0, 6, 0);
-					wp.Children.Add(kr);
+					var kbsRozet = Ui.Rozet(kbsBekleyen + " KBS bildirimi bekliyor", "kirmizi");
+					kbsRozet.Margin = new Thickness(6, 0, 6, 0);
+					wp.Children.Add(kbsRozet);
 					wp.Children.Add(Ui.Baglanti("KBS kuyruğu", () => Gezgin.Sayfa("on-buro", new { sekme = "kbs" })));
 				}
 				else
@@ -125,11 +125,11 @@ namespace OdaPano
 			if (app.Kimlik.Izin("mesaj_sablonu", "oku"))
 			{
 				var misafir = app.Bul("misafir", r.Tam("misafir_id")) ?? new Kayit();
-				var vars = Op.MesajDegiskenler(app, r);
-				var panels = new List<UIElement>();
+				var degiskenler = Op.MesajDegiskenler(app, r);
+				var paneller = new List<UIElement>();
 				foreach (var s in Op.RezSablonlari(app, r))
 				{
-					string metin = Op.MesajDoldur(s.Metin("metin"), vars);
+					string metin = Op.MesajDoldur(s.Metin("metin"), degiskenler);
 					var baslik = Ui.Yatay(6, Ui.Yazi(s.Metin("ad"), false, 12.8, true), Ui.Yazi(Op.Diller.TryGetValue(s.Metin("dil"), out var dilAd) ? dilAd : s.Metin("dil"), true, 11.5));
 					var onizleme = new TextBox { Text = metin, IsReadOnly = true, TextWrapping = TextWrapping.Wrap,
 						FontSize = 12.5, BorderThickness = new Thickness(1), Padding = new Thickness(8, 6, 8, 6), Margin = new Thickness(0, 4, 0, 6) };
@@ -139,7 +139,7 @@ namespace OdaPano
 					UIElement gonder;
 					if (s.Metin("gonderim_kanali") == "eposta" && !misafir.Bos("eposta"))
 					{
-						var konu = Op.MesajDoldur(s.MetinVeyaNull("konu") ?? s.Metin("ad"), vars);
+						var konu = Op.MesajDoldur(s.MetinVeyaNull("konu") ?? s.Metin("ad"), degiskenler);
 						string adres = "mailto:" + Uri.EscapeDataString(misafir.Metin("eposta")) + "?subject=" + Uri.EscapeDataString(konu) + "&body=" + Uri.EscapeDataString(metin);
 						gonder = Ui.Buton("E-postayla aç", "ikincil", "posta", () => Ileti.Baglanti(adres));
 					}
@@ -149,12 +149,12 @@ namespace OdaPano
 						gonder = Ui.Buton("WhatsApp ile gönder", "basari", "mesaj", () => Ileti.Baglanti(adres));
 					}
 					if (gonder is FrameworkElement fg) fg.HorizontalAlignment = HorizontalAlignment.Left;
-					panels.Add(new Expander { Header = baslik, Content = Ui.Dikey(4, onizleme, gonder), Margin = new Thickness(0, 2, 0, 2) });
+					paneller.Add(new Expander { Header = baslik, Content = Ui.Dikey(4, onizleme, gonder), Margin = new Thickness(0, 2, 0, 2) });
 				}
-				if (panels.Count > 0)
+				if (paneller.Count > 0)
 				{
 					ust.Children.Add(AraBaslik("Misafire mesaj", "mesaj"));
-					foreach (var ui in panels) ust.Children.Add(ui);
+					foreach (var ui in paneller) ust.Children.Add(ui);
 				}
 			}
 
@@ -167,7 +167,7 @@ namespace OdaPano
 		public static UIElement PanoBugun(Uygulama app)
 		{
 			string bugun = Tr.Bugun();
-			var cols = new Func<string, TabloSutunu[]>(dorduncu => new[]
+			var tabloSutunlari = new Func<string, TabloSutunu[]>(dorduncu => new[]
 			{
 				new TabloSutunu("Rez.", false, "Auto"),
 				new TabloSutunu("Misafir", false, "2*"),
@@ -177,7 +177,7 @@ namespace OdaPano
 				new TabloSutunu("", false, "Auto"),
 			});
 			var bekleyenler = app.Listele("rezervasyon", new Kosul { ["giris_tarihi"] = bugun, ["durum"] = new[] { "opsiyon", "onayli" } }, "id ASC");
-			var ciksalar = app.Listele("rezervasyon", new Kosul { ["cikis_tarihi <="] = bugun, ["durum"] = "giris_yapti" }, "cikis_tarihi ASC");
+			var cikacaklar = app.Listele("rezervasyon", new Kosul { ["cikis_tarihi <="] = bugun, ["durum"] = "giris_yapti" }, "cikis_tarihi ASC");
 			Func<Kayit, object[]> Satir(bool giris) => (Kayit r) =>
 			{
 				string odalar = string.Join(", ", app.Kalemler("rezervasyon", r.Id)
@@ -194,28 +194,28 @@ namespace OdaPano
 			};
 			return Ui.Dikey(8,
 				AraBaslik("Bugün gelenler (" + bekleyenler.Count + ")", "giris"),
-				Ui.Tablo(cols("Durum"), bekleyenler.Select(Satir(true)), bosMetin: "Bugün giriş yok."),
-				AraBaslik("Bugün çıkacaklar (" + ciksalar.Count + ")", "cikis"),
-				Ui.Tablo(cols("Hesap"), ciksalar.Select(Satir(false)), bosMetin: "Bugün çıkış yok."));
+				Ui.Tablo(tabloSutunlari("Durum"), bekleyenler.Select(Satir(true)), bosMetin: "Bugün giriş yok."),
+				AraBaslik("Bugün çıkacaklar (" + cikacaklar.Count + ")", "cikis"),
+				Ui.Tablo(tabloSutunlari("Hesap"), cikacaklar.Select(Satir(false)), bosMetin: "Bugün çıkış yok."));
 		}
 
 		/// <summary>Sayfa Ön büro "Doluluk" sekmesi — bir sonraki 14 gece doluluk çubuk grafiği.</summary>
 		public static UIElement PanoDoluluk(Uygulama app)
 		{
 			string bugun = Tr.Bugun();
-			var DolulukBugun = Op.DolulukHesap(app, bugun, bugun);
+			var buGece = Op.DolulukHesap(app, bugun, bugun);
 			var sutunlar = new List<(string, double)>();
 			for (int i = 0; i < 14; i++) { var d = Op.GunEkle(bugun, i); var m = Op.DolulukHesap(app, d, d); sutunlar.Add((d[8..10] + "." + d[5..7], (double)m.Doluluk)); }
 			var ay = Op.DolulukHesap(app, Tr.AyBasi(), Tr.AySonu());
-			var es = Ui.DengeliIzgara(new[] {
-				Ui.Istatistik("Bu gece doluluk", "%" + Tr.SayiKisa(DolulukBugun.Doluluk, 4), "yatak", "mavi",
-					DolulukBugun.Satilan + " / " + DolulukBugun.Musait + " oda"),
+			var ozet = Ui.DengeliIzgara(new[] {
+				Ui.Istatistik("Bu gece doluluk", "%" + Tr.SayiKisa(buGece.Doluluk, 4), "yatak", "mavi",
+					buGece.Satilan + " / " + buGece.Musait + " oda"),
 				Ui.Istatistik("Bu ay doluluk", "%" + Tr.SayiKisa(ay.Doluluk, 4), "takvim", "mor", "ADR " + Tr.ParaBicim(ay.Adr)),
 				Ui.Istatistik("Bu ay RevPAR", Tr.ParaBicim(ay.Revpar), "artis", "yesil", "KDV ve KV hariç"),
 			}, 3);
 			var git = Ui.Baglanti("Doluluk takvimini aç", () => Gezgin.Sayfa("doluluk"));
 			git.HorizontalAlignment = HorizontalAlignment.Left;
-			return Ui.Dikey(10, es, Ui.Ipucu("Önümüzdeki 14 gece doluluk (%)"),
+			return Ui.Dikey(10, ozet, Ui.Ipucu("Önümüzdeki 14 gece doluluk (%)"),
 				Ui.CubukGrafik(sutunlar, "sayi", 120, "ana"), git);
 		}
 
@@ -235,8 +235,8 @@ namespace OdaPano
 					() => Gezgin.Sayfa("on-buro", new { sekme = "kbs" })));
 
 			// opsiyonu dolan veya dolmak üzere olan, kaporasız rezervasyonlar
-			string udBekle = Saat.Simdi.AddSeconds(7200).ToString("yyyy-MM-dd HH:mm:ss", Op.Inv);
-			foreach (var r in db.Satirlar("SELECT `id`, `rez_no`, `opsiyon_bitis` FROM `rezervasyon` WHERE `durum` = 'opsiyon' AND `opsiyon_bitis` IS NOT NULL AND `opsiyon_bitis` <= ? AND `kapora_alindi` = 0 ORDER BY `opsiyon_bitis`", udBekle))
+			string opsiyonEsik = Saat.Simdi.AddSeconds(7200).ToString("yyyy-MM-dd HH:mm:ss", Op.Inv);
+			foreach (var r in db.Satirlar("SELECT `id`, `rez_no`, `opsiyon_bitis` FROM `rezervasyon` WHERE `durum` = 'opsiyon' AND `opsiyon_bitis` IS NOT NULL AND `opsiyon_bitis` <= ? AND `kapora_alindi` = 0 ORDER BY `opsiyon_bitis`", opsiyonEsik))
 			{
 				long oid = r.Id;
 				liste.Add((Ui.Rozet("Opsiyon", "sari"), r.Metin("rez_no") + (string.CompareOrdinal(r.Metin("opsiyon_bitis"), simdi) < 0 ? " opsiyonu doldu (" : " opsiyonu dolmak üzere (") + Tr.TarihSaatBicim(r["opsiyon_bitis"]) + "), kapora yok.",
@@ -250,10 +250,10 @@ namespace OdaPano
 					() => Gezgin.Sayfa("kanal-senkron")));
 
 			// 3+ saattir senkron yapmayanlar
-			string udEski = Saat.Simdi.AddSeconds(-10800).ToString("yyyy-MM-dd HH:mm:ss", Op.Inv);
-			var eskios = db.Satirlar("SELECT `id`, `son_basarili`, `hata_mesaji` FROM `ical_baglanti` WHERE `aktif` = 1 AND (`son_durum` = 'hata' OR `son_basarili` IS NULL OR `son_basarili` < ?)", udEski);
-			if (eskios.Count > 0)
-				liste.Add((Ui.Rozet("Senkron", "turuncu"), eskios.Count + " iCal bağlantısı 3 saattir başarılı senkron yapmadı.",
+			string senkronEsik = Saat.Simdi.AddSeconds(-10800).ToString("yyyy-MM-dd HH:mm:ss", Op.Inv);
+			var eskiBaglantilar = db.Satirlar("SELECT `id`, `son_basarili`, `hata_mesaji` FROM `ical_baglanti` WHERE `aktif` = 1 AND (`son_durum` = 'hata' OR `son_basarili` IS NULL OR `son_basarili` < ?)", senkronEsik);
+			if (eskiBaglantilar.Count > 0)
+				liste.Add((Ui.Rozet("Senkron", "turuncu"), eskiBaglantilar.Count + " iCal bağlantısı 3 saattir başarılı senkron yapmadı.",
 					() => Gezgin.Sayfa("kanal-senkron")));
 
 			// no-show
