@@ -177,19 +177,19 @@ public static class OnBuroSayfasi
         {
             var m = app.Bul("misafir", k.Tam("misafir_id")) ?? new Kayit();
             var taslak = Op.RezSablonlari(app, k).LastOrDefault(s => s.Metin("olay") == "giris_oncesi_bilgi");
-            object ekB = "—";
+            object gonder = "—";
             if (taslak is not null)
             {
                 string adres = Op.WaLink(m.MetinVeyaNull("telefon"),
                     Op.MesajDoldur(taslak.Metin("metin"), Op.MesajDegiskenler(app, k)));
-                ekB = Ui.Buton("Giriş bilgisi gönder", "basari", "mesaj", () => Ileti.Baglanti(adres));
+                gonder = Ui.Buton("Giriş bilgisi gönder", "basari", "mesaj", () => Ileti.Baglanti(adres));
             }
             yarinSatirlar.Add(new object[]
             {
                 k.Metin("rez_no"), app.GorunumAdi("misafir", k.Tam("misafir_id")),
                 OdaAdlari(app, k.Id),
-                Op.Diller.TryGetValue(m.MetinVeyaNull("dil") ?? "tr", out var din) ? din : string.Empty,
-                ekB,
+                Op.Diller.TryGetValue(m.MetinVeyaNull("dil") ?? "tr", out var dilAdi) ? dilAdi : string.Empty,
+                gonder,
             });
         }
         govde.Children.Add(Ui.Kart(Ui.Tablo(new[]
@@ -250,8 +250,8 @@ public static class OnBuroSayfasi
                       + " · bakiye " + Tr.ParaBicim(rez.Ondalik("bakiye"), "₺")));
         govde.Children.Add(Ui.Kart(ozet, "Check-in: " + rez.Metin("rez_no")));
 
-        var chk = Ui.Dikey(14);
-        if (!string.IsNullOrEmpty(durum.Hata)) chk.Children.Add(Ui.Uyari(durum.Hata, "hata"));
+        var konaklayanlar = Ui.Dikey(14);
+        if (!string.IsNullOrEmpty(durum.Hata)) konaklayanlar.Children.Add(Ui.Uyari(durum.Hata, "hata"));
         var uyarilar = new List<string>();
         foreach (var o in odalar)
         {
@@ -261,13 +261,13 @@ public static class OnBuroSayfasi
         }
         if (rez.Ondalik("kapora_tutari") > 0 && !rez.Bool("kapora_alindi"))
             uyarilar.Add("Kapora alınmamış (" + Tr.ParaBicim(rez.Ondalik("kapora_tutari"), "₺") + ").");
-        if (uyarilar.Count > 0) chk.Children.Add(Ui.Uyari(string.Join(" ", uyarilar), "uyari"));
+        if (uyarilar.Count > 0) konaklayanlar.Children.Add(Ui.Uyari(string.Join(" ", uyarilar), "uyari"));
 
         // Kişi kartı: oda, ad, soyad, kimlik, doğum, ana-baba, pasaport≡MRZ. Doldurup check-in'de toplu kaydedilir.
         var okuyucular = new List<Func<Kayit>>();
         for (int i = 0; i < kisiler.Count; i++)
         {
-            var src = kisiler[i];
+            var kisi = kisiler[i];
             var rozetler = new WrapPanel();
             void rozetEkle(string metin, string renk)
             {
@@ -275,13 +275,13 @@ public static class OnBuroSayfasi
                 r.Margin = new Thickness(0, 0, 6, 4);
                 rozetler.Children.Add(r);
             }
-            if (src["_bulunan"] is Kayit onceki)
+            if (kisi["_bulunan"] is Kayit onceki)
             {
                 rozetEkle("Kayıtlı misafir · " + onceki.Tam("konaklama_sayisi") + " konaklama", "mavi");
                 if (onceki.Tam("kara_liste") == 1)
                     rozetEkle("KARA LİSTE: " + (onceki.MetinVeyaNull("kara_liste_nedeni") ?? "neden yazılmamış"), "kirmizi");
             }
-            if (src["_mrz"] is MrzSonucu mrz)
+            if (kisi["_mrz"] is MrzSonucu mrz)
             {
                 foreach (var (yol, etiket) in new[] { ("belge", "Belge no"), ("dogum", "Doğum tarihi"),
                                                       ("gecerlilik", "Son geçerlilik"), ("genel", "Genel") })
@@ -293,23 +293,23 @@ public static class OnBuroSayfasi
                     rozetEkle("Pasaportun süresi dolmuş", "kirmizi");
             }
 
-            var tur = Ui.Secim("Kimlik belgesi", Secenekler(KimlikTurleri), src.MetinVeyaNull("kimlik_turu") ?? "tc_kimlik");
-            var tckn = Ui.Metin("T.C. kimlik no", src.Metin("tckn"), null, false, null, null, 11);
-            var belge = Ui.Metin("Pasaport / belge no", src.Metin("belge_no"));
-            var uyruk = Ui.Secim("Uyruk", Secenekler(Op.Ulkeler), src.MetinVeyaNull("uyruk") ?? "tur");
-            var ad = Ui.Metin("Ad", src.Metin("ad"));
-            var soyad = Ui.Metin("Soyad", src.Metin("soyad"));
-            var dogum = Ui.Tarih("Doğum tarihi", Cevir.Tarih(src.MetinVeyaNull("dogum_tarihi")));
+            var tur = Ui.Secim("Kimlik belgesi", Secenekler(KimlikTurleri), kisi.MetinVeyaNull("kimlik_turu") ?? "tc_kimlik");
+            var tckn = Ui.Metin("T.C. kimlik no", kisi.Metin("tckn"), null, false, null, null, 11);
+            var belge = Ui.Metin("Pasaport / belge no", kisi.Metin("belge_no"));
+            var uyruk = Ui.Secim("Uyruk", Secenekler(Op.Ulkeler), kisi.MetinVeyaNull("uyruk") ?? "tur");
+            var ad = Ui.Metin("Ad", kisi.Metin("ad"));
+            var soyad = Ui.Metin("Soyad", kisi.Metin("soyad"));
+            var dogum = Ui.Tarih("Doğum tarihi", Cevir.Tarih(kisi.MetinVeyaNull("dogum_tarihi")));
             var cinsiyet = Ui.Secim("Cinsiyet", new[] { new SecimOgesi("kadin", "Kadın"), new SecimOgesi("erkek", "Erkek") },
-                src.MetinVeyaNull("cinsiyet"), "Seçiniz…");
-            var baba = Ui.Metin("Baba adı", src.Metin("baba_adi"));
-            var anne = Ui.Metin("Ana adı", src.Metin("ana_adi"));
-            var oda = Ui.Secim("Oda", odaSecenekleri, src.MetinVeyaNull("oda_id"));
-            var yak = Ui.Secim("Yakınlık", Secenekler(Yakinlik),
-                src.MetinVeyaNull("yakinlik") ?? (i > 0 ? "es" : "kendisi"));
+                kisi.MetinVeyaNull("cinsiyet"), "Seçiniz…");
+            var baba = Ui.Metin("Baba adı", kisi.Metin("baba_adi"));
+            var anne = Ui.Metin("Ana adı", kisi.Metin("ana_adi"));
+            var oda = Ui.Secim("Oda", odaSecenekleri, kisi.MetinVeyaNull("oda_id"));
+            var yakinlik = Ui.Secim("Yakınlık", Secenekler(Yakinlik),
+                kisi.MetinVeyaNull("yakinlik") ?? (i > 0 ? "es" : "kendisi"));
             var mrzKutu = Ui.UzunMetin("Pasaport MRZ (okuyucuyu bu alana okutun — 2 satır × 44 karakter)",
-                src.Metin("mrz_ham"));
-            mrzKutu.Kutu.FontFamily = new System.Windows.Media.FontFamily("Consolas");
+                kisi.Metin("mrz_ham"));
+            mrzKutu.Kutu.FontFamily = new FontFamily("Consolas");
             mrzKutu.Kutu.MinHeight = 48;
 
             Yigin kart = Ui.Dikey(8);
@@ -318,9 +318,9 @@ public static class OnBuroSayfasi
                 (tur, AlanGenisligi.Ceyrek), (tckn, AlanGenisligi.Ceyrek), (belge, AlanGenisligi.Ceyrek),
                 (uyruk, AlanGenisligi.Ceyrek), (ad, AlanGenisligi.Ceyrek), (soyad, AlanGenisligi.Ceyrek),
                 (dogum, AlanGenisligi.Ceyrek), (cinsiyet, AlanGenisligi.Ceyrek), (baba, AlanGenisligi.Ceyrek),
-                (anne, AlanGenisligi.Ceyrek), (oda, AlanGenisligi.Ceyrek), (yak, AlanGenisligi.Ceyrek),
+                (anne, AlanGenisligi.Ceyrek), (oda, AlanGenisligi.Ceyrek), (yakinlik, AlanGenisligi.Ceyrek),
                 (mrzKutu, AlanGenisligi.Tam)));
-            chk.Children.Add(Ui.Bolum(i + 1 + ". kişi", kart));
+            konaklayanlar.Children.Add(Ui.Bolum(i + 1 + ". kişi", kart));
 
             okuyucular.Add(() => new Kayit
             {
@@ -332,7 +332,7 @@ public static class OnBuroSayfasi
                 ["cinsiyet"] = cinsiyet.SeciliDeger ?? "",
                 ["baba_adi"] = Op.Metin(baba.Deger), ["ana_adi"] = Op.Metin(anne.Deger),
                 ["oda_id"] = oda.SeciliDeger ?? "",
-                ["yakinlik"] = yak.SeciliDeger ?? "",
+                ["yakinlik"] = yakinlik.SeciliDeger ?? "",
                 ["mrz_ham"] = Op.Metin(mrzKutu.Deger),
             });
         }
@@ -391,12 +391,12 @@ public static class OnBuroSayfasi
             d.Margin = new Thickness(0, 0, 8, 4);
             dugmeler.Children.Add(d);
         }
-        chk.Children.Add(dugmeler);
+        konaklayanlar.Children.Add(dugmeler);
 
-        govde.Children.Add(Ui.Kart(chk, "Konaklayanlar (KBS için her kişi)"));
-        var ip = Ui.Ipucu("T.C. vatandaşında kimlik numarası algoritmayla doğrulanır; yabancıda belge no, uyruk ve doğum tarihi zorunludur. Pasaport okuyucu (klavye emülasyonlu) MRZ'yi metin alanına yazar; \"MRZ çöz\" kontrol hanelerini doğrular ve alanları doldurur. Daha önce gelen misafir TCKN ya da belge no ile bulunur.");
-        ip.TextWrapping = TextWrapping.Wrap;
-        govde.Children.Add(ip);
+        govde.Children.Add(Ui.Kart(konaklayanlar, "Konaklayanlar (KBS için her kişi)"));
+        var ipucu = Ui.Ipucu("T.C. vatandaşında kimlik numarası algoritmayla doğrulanır; yabancıda belge no, uyruk ve doğum tarihi zorunludur. Pasaport okuyucu (klavye emülasyonlu) MRZ'yi metin alanına yazar; \"MRZ çöz\" kontrol hanelerini doğrular ve alanları doldurur. Daha önce gelen misafir TCKN ya da belge no ile bulunur.");
+        ipucu.TextWrapping = TextWrapping.Wrap;
+        govde.Children.Add(ipucu);
     }
 
     // ---------------- check-out ----------------
@@ -469,9 +469,9 @@ public static class OnBuroSayfasi
             new TabloSutunu("Çıkış"), new TabloSutunu("Bakiye"), new TabloSutunu("Hesap"), new TabloSutunu(""),
         }, satirlar, bosMetin: "İçeride misafir yok.", kaydirilabilir: true),
             $"İçerideki misafirler ({icerideki.Count})"));
-        var ip = Ui.Ipucu("Check-out: bakiye sıfır olmalıdır (bakiye varken yalnızca yönetici çıkış yapabilir). Çıkışta odalar \"kirli\" olur, çıkış temizliği görevi açılır (aynı gün o odaya giriş varsa acil) ve konaklayanların KBS çıkış bildirimi kuyruğa düşer.");
-        ip.TextWrapping = TextWrapping.Wrap;
-        govde.Children.Add(ip);
+        var ipucu = Ui.Ipucu("Check-out: bakiye sıfır olmalıdır (bakiye varken yalnızca yönetici çıkış yapabilir). Çıkışta odalar \"kirli\" olur, çıkış temizliği görevi açılır (aynı gün o odaya giriş varsa acil) ve konaklayanların KBS çıkış bildirimi kuyruğa düşer.");
+        ipucu.TextWrapping = TextWrapping.Wrap;
+        govde.Children.Add(ipucu);
     }
 
     // ---------------- KBS kuyruğu ----------------
@@ -495,14 +495,14 @@ public static class OnBuroSayfasi
             secililer.Add((kutu, (giris ? "g-" : "c-") + kl.Id.ToString(Inv)));
 
             long kid = kl.Id;
-            UIElement bekleyenCell;
+            UIElement bekleyenHucre;
             if (gecikme is int g && g > limit)
             {
                 var kalin = Ui.Kalin(Op.SureMetni(gecikme));
                 kalin.SetResourceReference(TextBlock.ForegroundProperty, "DangerBrush");
-                bekleyenCell = kalin;
+                bekleyenHucre = kalin;
             }
-            else bekleyenCell = Ui.Yazi(Op.SureMetni(gecikme));
+            else bekleyenHucre = Ui.Yazi(Op.SureMetni(gecikme));
 
             satirlar.Add(new object[]
             {
@@ -521,7 +521,7 @@ public static class OnBuroSayfasi
                     tckn && (!m.Bos("baba_adi") || !m.Bos("ana_adi"))
                         ? m.Metin("baba_adi") + " / " + m.Metin("ana_adi") : null, false),
                 Tr.TarihSaatBicim(giris ? kl["giris_zamani"] : kl["cikis_zamani"]),
-                bekleyenCell,
+                bekleyenHucre,
                 Ui.IkiSatir(Tr.TrBasBuyuk(kl.Metin("kbs_kurum")), kl.MetinVeyaNull("kbs_not"), false)
             });
         }
@@ -553,7 +553,7 @@ public static class OnBuroSayfasi
                     foreach (string anahtar in secili)
                     {
                         bool giris = anahtar.StartsWith("g-", StringComparison.Ordinal);
-                        long rid = Cevir.Tam(anahtar[2..]);
+                        long konaklayanId = Cevir.Tam(anahtar[2..]);
                         Kayit alanlar = islem == "kbs_bildirildi"
                             ? (giris
                                 ? new Kayit { ["kbs_giris_durumu"] = "bildirildi",
@@ -564,7 +564,7 @@ public static class OnBuroSayfasi
                                 ? new Kayit { ["kbs_giris_durumu"] = "hata",
                                               ["kbs_not"] = notMetin.Length > 0 ? notMetin : "KBS hata verdi" }
                                 : new Kayit { ["kbs_not"] = notMetin.Length > 0 ? notMetin : "Çıkış bildirimi hata verdi" });
-                        app.Kaydet("konaklayan", alanlar, rid, null, KaydetSecenek.SessizSecenek);
+                        app.Kaydet("konaklayan", alanlar, konaklayanId, null, KaydetSecenek.SessizSecenek);
                         n++;
                     }
                 })))
@@ -585,13 +585,13 @@ public static class OnBuroSayfasi
             iceri.Children.Add(dugmeler);
         }
 
-        var disTablo = Ui.Yatay(6, Ui.Buton("Excel (CSV)", "hayalet", "indir", () => Disari(app, "csv")),
+        var disaAktarim = Ui.Yatay(6, Ui.Buton("Excel (CSV)", "hayalet", "indir", () => Disari(app, "csv")),
                                    Ui.Buton("XML", "hayalet", "indir", () => Disari(app, "xml")));
-        govde.Children.Add(Ui.Kart(iceri, $"Bildirim bekleyenler ({kuyruk.Count})", disTablo));
+        govde.Children.Add(Ui.Kart(iceri, $"Bildirim bekleyenler ({kuyruk.Count})", disaAktarim));
 
-        var ip = Ui.Ipucu("OdaPano Emniyet/Jandarma KBS'ye doğrudan bağlanmaz: bilgileri KBS ekranına girin (ya da dışa aktarımı kullanın), sonra burada \"bildirildi\" işaretleyin. Dışa aktarım işlem kaydına yazılır. Bildirilmiş konaklayan kaydı silinemez.");
-        ip.TextWrapping = TextWrapping.Wrap;
-        govde.Children.Add(ip);
+        var ipucu = Ui.Ipucu("OdaPano Emniyet/Jandarma KBS'ye doğrudan bağlanmaz: bilgileri KBS ekranına girin (ya da dışa aktarımı kullanın), sonra burada \"bildirildi\" işaretleyin. Dışa aktarım işlem kaydına yazılır. Bildirilmiş konaklayan kaydı silinemez.");
+        ipucu.TextWrapping = TextWrapping.Wrap;
+        govde.Children.Add(ipucu);
     }
 
     static readonly string[] DisariAlanlari =
@@ -626,7 +626,7 @@ public static class OnBuroSayfasi
             var basliklar = new[] { "Bildirim", "Kurum", "Oda", "Ad", "Soyad", "Kimlik türü", "TCKN", "Belge no",
                 "Uyruk", "Doğum tarihi", "Doğum yeri", "Cinsiyet", "Baba adı", "Ana adı", "Giriş", "Çıkış", "Rezervasyon" };
             basarili = DisaAktar.Tablo(app, dosya, "KBS kuyruğu", basliklar,
-                satirlar.Select(s => (IReadOnlyList<object>)s.Cast<object>().ToArray())) is not null;
+                satirlar.Select(s => (IReadOnlyList<object>)s)) is not null;
         }
         else
         {
