@@ -6,8 +6,6 @@ using System.Windows.Shapes;
 using CY.Arayuz;
 using CY.Veri;
 
-using C = CY.Veri.Cevir;
-
 namespace OdaPano;
 
 /// <summary>Gantt: oda × gün doluluk matrisi, in-house + iCal, hızlı rezervasyon.</summary>
@@ -37,21 +35,21 @@ public static class DolulukSayfasi
     public static object Ciz(Uygulama app, SayfaBaglami b)
     {
         var h = new Dictionary<string, string>(StringComparer.Ordinal);
-        string nm(string k, string vars = "") => h.TryGetValue(k, out var v) && v is not null ? v : vars;
+        string Al(string k, string varsayilan = "") => h.TryGetValue(k, out var v) && v is not null ? v : varsayilan;
 
         var bugun = Tr.Bugun();
-        int gunSay = (int)C.Tam(Op.Metin(b.Al("gun", "14")));
+        int gunSay = (int)Cevir.Tam(Op.Metin(b.Al("gun", "14")));
         if (gunSay is not (7 or 14 or 30)) gunSay = 14;
         string bas = Alan.TarihCoz(Op.Metin(b.Al("bas", ""))) ?? Op.GunEkle(bugun, -1);
         string bit = Op.GunEkle(bas, gunSay);
-        long tipFiltre = C.Tam(Op.Metin(b.Al("tip", "")));
+        long tipFiltre = Cevir.Tam(Op.Metin(b.Al("tip", "")));
 
         // hızlı rezervasyon formu: h_ ön ekli parametreler
         if (b.Parametreler.Keys.Any(k => k.StartsWith("h_", StringComparison.Ordinal) && k != "h_hata"))
         {
-            foreach (var ay in FormAlanlari)
-                if (b.Parametreler.TryGetValue("h_" + ay, out var d))
-                    h[ay] = d;
+            foreach (var alan in FormAlanlari)
+                if (b.Parametreler.TryGetValue("h_" + alan, out var d))
+                    h[alan] = d;
         }
         else
         {
@@ -83,19 +81,19 @@ public static class DolulukSayfasi
         b.Parametreler.Remove("h_hata");
 
         var parca = Ui.Dikey(16);
-        if (nm("oda_id").Length > 0 && nm("giris").Length > 0)
+        if (Al("oda_id").Length > 0 && Al("giris").Length > 0)
         {
-            if (nm("cikis").Length == 0 || string.CompareOrdinal(nm("cikis"), nm("giris")) <= 0)
-                h["cikis"] = Op.GunEkle(nm("giris"), 1);
+            if (Al("cikis").Length == 0 || string.CompareOrdinal(Al("cikis"), Al("giris")) <= 0)
+                h["cikis"] = Op.GunEkle(Al("giris"), 1);
             parca.Children.Add(HizliForm(app, b, h, hata));
         }
 
         parca.Children.Add(Filtre(app, b, bas, gunSay, tipFiltre, bit));
 
         // Odalar
-        var ks = new CY.Veri.Kosul();
-        if (tipFiltre != 0) ks["oda_tipi_id"] = tipFiltre;
-        var odalar = app.Listele("oda", ks, "sira ASC, oda_no ASC");
+        var kosul = new Kosul();
+        if (tipFiltre != 0) kosul["oda_tipi_id"] = tipFiltre;
+        var odalar = app.Listele("oda", kosul, "sira ASC, oda_no ASC");
         if (odalar.Count == 0)
         {
             parca.Children.Add(Ui.Kart(Ui.Bos("Henüz oda tanımlı değil.", "yatak",
@@ -112,7 +110,7 @@ public static class DolulukSayfasi
             l.Add(s);
         }
 
-        var kanallar = app.Listele("kanal", new CY.Veri.Kosul(), "id ASC").ToDictionary(k => k.Id, k => k.Metin("ad"));
+        var kanallar = app.Listele("kanal", new Kosul(), "id ASC").ToDictionary(k => k.Id, k => k.Metin("ad"));
         foreach (var k in app.Db.Satirlar(
             "SELECT k.`oda_id`, k.`giris`, k.`cikis`, r.`id` AS rid, r.`rez_no`, r.`durum`, r.`misafir_id`, r.`kanal_id`, r.`bakiye`, r.`kapora_alindi` FROM `rezervasyon_oda` k JOIN `rezervasyon` r ON r.`id` = k.`rezervasyon_id` WHERE k.`giris` < ? AND k.`cikis` > ? AND r.`durum` IN ('opsiyon','onayli','giris_yapti','cikis_yapti') ORDER BY k.`giris`",
             bit, bas))
@@ -160,22 +158,22 @@ public static class DolulukSayfasi
 
         var tablo = Takvim(app, b, odalar, gunler, segmentler, satilan, kapali, bugun, bit);
 
-        // Efsane + kaydırıcı
-        var efsane = new WrapPanel();
+        // Gösterge + kaydırıcı
+        var gosterge = new WrapPanel();
         foreach (var (ad, renk) in new[] { ("Opsiyonlu", "sari"), ("Onaylı", "mavi"), ("İçeride", "yesil"),
             ("Çıkış yaptı", "gri"), ("Dış kanal (iCal)", "turkuaz"), ("Çakışma", "kirmizi"), ("Kapalı / bakım", "mor") })
         {
             var r = Ui.Rozet(ad, renk, true);
             r.Margin = new Thickness(0, 0, 6, 4);
-            efsane.Children.Add(r);
+            gosterge.Children.Add(r);
         }
         var ipucu = Ui.Ipucu("Oda numarasının yanındaki nokta temizlik durumudur. Boş hücreye tıklayarak hızlı rezervasyon açın.");
         ipucu.VerticalAlignment = VerticalAlignment.Center;
-        efsane.Children.Add(ipucu);
+        gosterge.Children.Add(ipucu);
 
-        var parca2 = Ui.Dikey(10, efsane, Ui.YatayKaydirici(tablo));
-        parca2.Margin = new Thickness(16, 12, 16, 14);
-        parca.Children.Add(Ui.Kart(parca2));
+        var takvimIcerik = Ui.Dikey(10, gosterge, Ui.YatayKaydirici(tablo));
+        takvimIcerik.Margin = new Thickness(16, 12, 16, 14);
+        parca.Children.Add(Ui.Kart(takvimIcerik));
         return Sonuc(app, b, parca);
     }
 
@@ -209,12 +207,12 @@ public static class DolulukSayfasi
             [new SecimOgesi("7", "7 gün"), new SecimOgesi("14", "14 gün"), new SecimOgesi("30", "30 gün")],
             gunSay.ToString(Inv));
         gunG.Width = 120;
-        var tipG = Ui.Secim("Oda tipi", app.Listele("oda_tipi", new CY.Veri.Kosul(), "ad ASC").Select(t => new SecimOgesi(t.Id.ToString(Inv), t.Metin("ad"))),
+        var tipG = Ui.Secim("Oda tipi", app.Listele("oda_tipi", new Kosul(), "ad ASC").Select(t => new SecimOgesi(t.Id.ToString(Inv), t.Metin("ad"))),
             tipFiltre == 0 ? null : tipFiltre.ToString(Inv), "Tüm oda tipleri");
         tipG.Width = 200;
         var goster = Ui.Buton("Göster", "ikincil", "filtre", () =>
-            Git(b, basG.Deger?.ToString("yyyy-MM-dd", Inv) ?? bas, (int)C.Tam(gunG.SeciliDeger ?? "14"),
-                C.Tam(tipG.SeciliDeger)));
+            Git(b, basG.Deger?.ToString("yyyy-MM-dd", Inv) ?? bas, (int)Cevir.Tam(gunG.SeciliDeger ?? "14"),
+                Cevir.Tam(tipG.SeciliDeger)));
         var geri = Ui.Buton("‹", "hayalet", null, () => Git(b, Op.GunEkle(bas, -gunSay), gunSay, tipFiltre), "Önceki dönem");
         var bugunB = Ui.Buton("Bugün", "hayalet", null, () => Git(b, Op.GunEkle(Tr.Bugun(), -1), gunSay, 0), null);
         var ileri = Ui.Buton("›", "hayalet", null, () => Git(b, bit, gunSay, tipFiltre), "Sonraki dönem");
@@ -233,33 +231,33 @@ public static class DolulukSayfasi
 
     private static UIElement HizliForm(Uygulama app, SayfaBaglami b, Dictionary<string, string> h, string? hataMetni)
     {
-        const int abv = 1;
-        string nw(string k, string vars = "") => h.TryGetValue(k, out var v) && !string.IsNullOrEmpty(v) ? v : vars;
+        const int enAzYetiskin = 1;
+        string Al(string k, string varsayilan = "") => h.TryGetValue(k, out var v) && !string.IsNullOrEmpty(v) ? v : varsayilan;
 
-        var odaSec = Ui.Secim("Oda", app.Listele("oda", new CY.Veri.Kosul(), "sira ASC, oda_no ASC").Select(o => new SecimOgesi(o.Id.ToString(Inv),
-            (o.Metin("oda_no") + " " + o.Metin("ad")).Trim())), nw("oda_id"));
-        var kanallar = app.Listele("kanal", new CY.Veri.Kosul { ["aktif"] = 1 }, "ad ASC");
-        var kanalSec = Ui.Secim("Kanal", kanallar.Select(k => new SecimOgesi(k.Id.ToString(Inv), k.Metin("ad"))), nw("kanal_id"), "Seçiniz…");
-        var misafirler = app.Listele("misafir", new CY.Veri.Kosul { ["kara_liste"] = 0 }, "soyad ASC, ad ASC", 400);
+        var odaSec = Ui.Secim("Oda", app.Listele("oda", new Kosul(), "sira ASC, oda_no ASC").Select(o => new SecimOgesi(o.Id.ToString(Inv),
+            (o.Metin("oda_no") + " " + o.Metin("ad")).Trim())), Al("oda_id"));
+        var kanallar = app.Listele("kanal", new Kosul { ["aktif"] = 1 }, "ad ASC");
+        var kanalSec = Ui.Secim("Kanal", kanallar.Select(k => new SecimOgesi(k.Id.ToString(Inv), k.Metin("ad"))), Al("kanal_id"), "Seçiniz…");
+        var misafirler = app.Listele("misafir", new Kosul { ["kara_liste"] = 0 }, "soyad ASC, ad ASC", 400);
         var misafirSec = Ui.AramaliSecim("Kayıtlı misafir",
             misafirler.Select(m => new SecimOgesi(m.Id.ToString(Inv),
                 m.Metin("soyad") + ", " + m.Metin("ad") + (m.Bos("telefon") ? string.Empty : " · " + m.Metin("telefon")))).ToList(),
-            nw("misafir_id").Length > 0 ? nw("misafir_id") : null, "Boş bırakın: yeni misafir");
+            Al("misafir_id").Length > 0 ? Al("misafir_id") : null, "Boş bırakın: yeni misafir");
 
-        long kid = C.Tam(nw("kanal_id"));
-        long? kanalKid = kid == 0 ? null : kid;
-        long yetiskin = C.Tam(nw("yetiskin", "2"));
+        long kanal = Cevir.Tam(Al("kanal_id"));
+        long? kanalId = kanal == 0 ? null : kanal;
+        long yetiskin = Cevir.Tam(Al("yetiskin", "2"));
         var ornek = new Kayit
         {
-            ["oda_id"] = C.Tam(nw("oda_id")), ["giris"] = nw("giris"), ["cikis"] = nw("cikis"),
-            ["yetiskin"] = yetiskin == 0 ? 2L : yetiskin, ["cocuk"] = C.Tam(nw("cocuk", "0")),
-            ["cocuk_yaslari"] = nw("cocuk_yaslari"),
+            ["oda_id"] = Cevir.Tam(Al("oda_id")), ["giris"] = Al("giris"), ["cikis"] = Al("cikis"),
+            ["yetiskin"] = yetiskin == 0 ? 2L : yetiskin, ["cocuk"] = Cevir.Tam(Al("cocuk", "0")),
+            ["cocuk_yaslari"] = Al("cocuk_yaslari"),
         };
-        var fiyat = Op.KalemFiyat(app, ornek, kanalKid);
-        long blok = C.Tam(nw("blok"));
-        var cakismalar = C.Tam(nw("oda_id")) == 0
+        var fiyat = Op.KalemFiyat(app, ornek, kanalId);
+        long blok = Cevir.Tam(Al("blok"));
+        var cakismalar = Cevir.Tam(Al("oda_id")) == 0
             ? []
-            : Op.Cakismalar(app, C.Tam(nw("oda_id")), nw("giris"), nw("cikis"), null, blok == 0 ? null : blok);
+            : Op.Cakismalar(app, Cevir.Tam(Al("oda_id")), Al("giris"), Al("cikis"), null, blok == 0 ? null : blok);
         var kaporaOrani = Op.AyarSayi(app, "kapora_orani", 30m);
 
         var ozet = Ui.Dikey(12,
@@ -290,32 +288,32 @@ public static class DolulukSayfasi
         if (!string.IsNullOrEmpty(hataMetni))
             ozet.Children.Add(Ui.Uyari(hataMetni, "hata"));
 
-        var giris = Ui.Tarih("Giriş", C.Tarih(nw("giris")));
-        var cikis = Ui.Tarih("Çıkış", C.Tarih(nw("cikis")));
-        var yetiskinG = Ui.Sayi("Yetişkin", C.Ondalik(nw("yetiskin", "2")), 0, min: abv);
-        var cocukG = Ui.Sayi("Çocuk", C.Ondalik(nw("cocuk", "0")), 0, min: 0);
-        var yaslar = Ui.Metin("Çocuk yaşları", nw("cocuk_yaslari"), "ör. 4, 9");
-        var durum = Ui.Secim("Durum", [new SecimOgesi("onayli", "Onaylı"), new SecimOgesi("opsiyon", "Opsiyonlu")], nw("durum", "onayli"));
-        var kanalNo = Ui.Metin("Kanal rez. no", nw("kanal_rez_no"));
-        var ad = Ui.Metin("Yeni misafir adı", nw("ad"));
-        var soyad = Ui.Metin("Soyadı", nw("soyad"));
-        var telefon = Ui.Metin("Telefon", nw("telefon"));
-        var dil = Ui.Secim("Mesaj dili", Op.Diller.Select(kv => new SecimOgesi(kv.Key, kv.Value)), nw("dil", "tr"));
-        var istek = Ui.Metin("Not / özel istek", nw("ozel_istek"));
+        var giris = Ui.Tarih("Giriş", Cevir.Tarih(Al("giris")));
+        var cikis = Ui.Tarih("Çıkış", Cevir.Tarih(Al("cikis")));
+        var yetiskinG = Ui.Sayi("Yetişkin", Cevir.Ondalik(Al("yetiskin", "2")), 0, min: enAzYetiskin);
+        var cocukG = Ui.Sayi("Çocuk", Cevir.Ondalik(Al("cocuk", "0")), 0, min: 0);
+        var yaslar = Ui.Metin("Çocuk yaşları", Al("cocuk_yaslari"), "ör. 4, 9");
+        var durum = Ui.Secim("Durum", [new SecimOgesi("onayli", "Onaylı"), new SecimOgesi("opsiyon", "Opsiyonlu")], Al("durum", "onayli"));
+        var kanalNo = Ui.Metin("Kanal rez. no", Al("kanal_rez_no"));
+        var ad = Ui.Metin("Yeni misafir adı", Al("ad"));
+        var soyad = Ui.Metin("Soyadı", Al("soyad"));
+        var telefon = Ui.Metin("Telefon", Al("telefon"));
+        var dil = Ui.Secim("Mesaj dili", Op.Diller.Select(kv => new SecimOgesi(kv.Key, kv.Value)), Al("dil", "tr"));
+        var istek = Ui.Metin("Not / özel istek", Al("ozel_istek"));
 
-        Dictionary<string, string> Hamur()
+        Dictionary<string, string> FormDegerleri()
         {
-            string? d = giris.Deger is { } g ? g.ToString("yyyy-MM-dd", Inv) : null;
-            string? c = cikis.Deger is { } o ? o.ToString("yyyy-MM-dd", Inv) : null;
+            string? girisMetni = giris.Deger is { } g ? g.ToString("yyyy-MM-dd", Inv) : null;
+            string? cikisMetni = cikis.Deger is { } o ? o.ToString("yyyy-MM-dd", Inv) : null;
             return new Dictionary<string, string>(StringComparer.Ordinal)
             {
                 ["oda_id"] = odaSec.SeciliDeger,
-                ["giris"] = d ?? string.Empty,
-                ["cikis"] = c ?? string.Empty,
-                ["blok"] = nw("blok"),
+                ["giris"] = girisMetni ?? string.Empty,
+                ["cikis"] = cikisMetni ?? string.Empty,
+                ["blok"] = Al("blok"),
                 ["kanal_id"] = kanalSec.SeciliDeger,
-                ["yetiskin"] = C.Metin(yetiskinG.Deger),
-                ["cocuk"] = C.Metin(cocukG.Deger),
+                ["yetiskin"] = Cevir.Metin(yetiskinG.Deger),
+                ["cocuk"] = Cevir.Metin(cocukG.Deger),
                 ["cocuk_yaslari"] = yaslar.Deger,
                 ["durum"] = durum.SeciliDeger,
                 ["kanal_rez_no"] = kanalNo.Deger,
@@ -334,23 +332,23 @@ public static class DolulukSayfasi
             foreach (var kv in d) b.Parametreler["h_" + kv.Key] = Op.Metin(kv.Value);
             if (hata is not null) b.Parametreler["h_hata"] = hata;
         }
-        void FiyatYenile() { Sakla(Hamur(), null); b.Yenile(); }
+        void FiyatYenile() { Sakla(FormDegerleri(), null); b.Yenile(); }
         void Kaydet()
         {
-            var ham = Hamur();
+            var ham = FormDegerleri();
             if (!app.Kimlik.Izin("rezervasyon", "yaz")) { Sakla(ham, "Bu işlem için yetkiniz yok. Yöneticinizle görüşün."); b.Yenile(); return; }
             try
             {
                 var yeni = Op.HizliRezervasyon(app, ham);
                 app.Bildir("basari", "Rezervasyon kaydedildi: " + app.GorunumAdi("rezervasyon", yeni));
-                CY.Arayuz.KayitIslemleri.Duyur("rezervasyon", yeni);
+                KayitIslemleri.Duyur("rezervasyon", yeni);
                 foreach (var k in b.Parametreler.Keys.Where(k => k.StartsWith("h_", StringComparison.Ordinal) ||
                          k is "oda" or "giris" or "cikis" or "kanal" or "blok" or "v" or "id").ToList())
                     b.Parametreler.Remove(k);
                 b.Yenile();
                 Gezgin.Ac("rezervasyon", yeni);
             }
-            catch (CY.Veri.Hata e) { Sakla(ham, Op.HataMetni(e)); b.Yenile(); }
+            catch (Hata e) { Sakla(ham, Op.HataMetni(e)); b.Yenile(); }
         }
 
         var form = Ui.Form(
@@ -373,7 +371,7 @@ public static class DolulukSayfasi
                 b.Yenile();
             }));
         ozet.Children.Add(dugmeler);
-        return Ui.Kart(ozet, nw("blok").Length > 0 ? "iCal bloğunu rezervasyona dönüştür" : "Hızlı rezervasyon");
+        return Ui.Kart(ozet, Al("blok").Length > 0 ? "iCal bloğunu rezervasyona dönüştür" : "Hızlı rezervasyon");
     }
 
     // ---------------------------------------------------------------- Matris
@@ -430,7 +428,7 @@ public static class DolulukSayfasi
             Hucre(1, i + 1, panel, "CardBrush");
         }
 
-        var titre = new Dictionary<string, string> { ["temiz"] = "yesil", ["kirli"] = "kirmizi",
+        var temizlikRengi = new Dictionary<string, string> { ["temiz"] = "yesil", ["kirli"] = "kirmizi",
             ["temizleniyor"] = "sari", ["kontrol_bekliyor"] = "mor" };
         int satirNo = 2;
         foreach (var o in odalar)
@@ -442,7 +440,7 @@ public static class DolulukSayfasi
             ust.Children.Add(Ui.Baglanti(o.Metin("oda_no"), () => Gezgin.Ac("oda", oid)));
             var nokta = new Ellipse { Width = 9, Height = 9, Margin = new Thickness(6, 0, 4, 0), VerticalAlignment = VerticalAlignment.Center,
                 ToolTip = app.Goster("oda", "temizlik_durumu", o["temizlik_durumu"]) };
-            nokta.SetResourceReference(Shape.FillProperty, RenkPaleti.Anahtar(titre.TryGetValue(o.Metin("temizlik_durumu"), out var t) ? t : "gri"));
+            nokta.SetResourceReference(Shape.FillProperty, RenkPaleti.Anahtar(temizlikRengi.TryGetValue(o.Metin("temizlik_durumu"), out var t) ? t : "gri"));
             ust.Children.Add(nokta);
             if (!o.Bool("satisa_acik")) ust.Children.Add(Ui.Rozet("kapalı", "gri", false));
             odaPanel.Children.Add(ust);
@@ -484,8 +482,8 @@ public static class DolulukSayfasi
                         VerticalAlignment = VerticalAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis };
                     yazi.SetResourceReference(TextBlock.ForegroundProperty, RenkPaleti.Anahtar(renk, "Metin"));
                     hucre.Child = yazi;
-                    string hedefV = aktifSeg.Varlik; long hedefId = aktifSeg.Id;
-                    hucre.MouseLeftButtonUp += (_, e) => { e.Handled = true; Gezgin.Ac(hedefV, hedefId); };
+                    string hedefTablo = aktifSeg.Varlik; long hedefId = aktifSeg.Id;
+                    hucre.MouseLeftButtonUp += (_, e) => { e.Handled = true; Gezgin.Ac(hedefTablo, hedefId); };
                     Grid.SetRow(hucre, satirNo); Grid.SetColumn(hucre, i + 1); Grid.SetColumnSpan(hucre, aralik);
                     g.Children.Add(hucre);
                     i += aralik;
