@@ -43,7 +43,7 @@ public static class GunSonuSayfasi
         // Rezervasyondan gelindiyse fatura taslağı kartı: vergi ayrımı ve varsa mevcut fatura.
         if (Op.Metin(b.Al("v", "")) == "rezervasyon" && b.Id is { } fRid && app.Bul("rezervasyon", fRid) is { } fr)
         {
-            var existing = app.Db.Satir("SELECT `id`, `fatura_no` FROM `fatura` WHERE `rezervasyon_id` = ? AND `durum` <> 'iptal'", fr.Id);
+            var mevcut = app.Db.Satir("SELECT `id`, `fatura_no` FROM `fatura` WHERE `rezervasyon_id` = ? AND `durum` <> 'iptal'", fr.Id);
             decimal kvO = Op.KvOrani(app, bugun), kdvO = Op.AyarSayi(app, "kdv_konaklama", 10m);
             bool iptalDurumu = fr.Metin("durum") is "iptal" or "no_show";
             decimal matrah = iptalDurumu ? 0m : fr.Ondalik("konaklama_tutari") - fr.Ondalik("indirim");
@@ -56,34 +56,34 @@ public static class GunSonuSayfasi
                     ("Ekstralar", Ui.IkiSatir(Tr.ParaBicim(fr.Ondalik("ekstra_toplam"), "₺"), "türüne göre KDV; transfer ve hasar KV dışı")),
                     ("Genel toplam", Ui.Kalin(Tr.ParaBicim(fr.Ondalik("genel_toplam"), "₺")))
                 }));
-            if (existing is not null)
+            if (mevcut is not null)
             {
-                long fid = existing.Id;
+                long fid = mevcut.Id;
                 ic.Children.Add(Ui.Yatay(8,
                     Ui.Uyari("Bu rezervasyonun faturası var: "),
-                    Ui.Buton(existing.Metin("fatura_no"), "ikincil", "fis", () => Gezgin.Ac("fatura", fid))));
+                    Ui.Buton(mevcut.Metin("fatura_no"), "ikincil", "fis", () => Gezgin.Ac("fatura", fid))));
             }
             else if (faturaYaz)
             {
-                var fEl = Ot("fatura", fr.Id, "Fatura taslağı oluştur", "ana", "fis");
-                if (fEl is FrameworkElement ffe)
-                    ffe.HorizontalAlignment = HorizontalAlignment.Left;
-                ic.Children.Add(fEl);
+                var faturaButonu = IslemButonu("fatura", fr.Id, "Fatura taslağı oluştur", "ana", "fis");
+                if (faturaButonu is FrameworkElement faturaOge)
+                    faturaOge.HorizontalAlignment = HorizontalAlignment.Left;
+                ic.Children.Add(faturaButonu);
             }
             govde.Children.Add(Ui.Kart(ic, "Fatura taslağı — " + fr.Metin("rez_no")));
         }
 
         // Gelmeyen misafirler (no-show adayı): giriş günü geçmiş, hâlâ opsiyon/onaylı durumdaki
         // rezervasyonlar — kendiliğinden iptale çevrilmez; operatör işaretler.
-        var p1 = new List<string[]>();
+        var gelmeyenPdf = new List<string[]>();
         var gelmeyen = app.Listele("rezervasyon", new Kosul { ["giris_tarihi <"] = bugun, ["durum"] = new[] { "opsiyon", "onayli" } },
             "giris_tarihi ASC").Select(r =>
         {
-            decimal iptalCez = Op.IptalCezasi(app, r, "no_show");
-            p1.Add(new[] { r.Metin("rez_no"), app.GorunumAdi("misafir", r.Tam("misafir_id")), OdaMetni(r.Id), Tr.TarihBicim(r["giris_tarihi"]), Tr.ParaBicim(r.Ondalik("odenen"), "₺"), Tr.ParaBicim(iptalCez, "₺") });
+            decimal iptalCezasi = Op.IptalCezasi(app, r, "no_show");
+            gelmeyenPdf.Add(new[] { r.Metin("rez_no"), app.GorunumAdi("misafir", r.Tam("misafir_id")), OdaMetni(r.Id), Tr.TarihBicim(r["giris_tarihi"]), Tr.ParaBicim(r.Ondalik("odenen"), "₺"), Tr.ParaBicim(iptalCezasi, "₺") });
             return new object?[] { Baglanti(r), app.GorunumAdi("misafir", r.Tam("misafir_id")), OdaMetni(r.Id),
             Tr.TarihBicim(r["giris_tarihi"]), Tr.ParaBicim(r.Ondalik("odenen"), "₺"),
-            Tr.ParaBicim(iptalCez, "₺"), rezYaz ? Ot("noshow", r.Id, "No-show", "tehlike", "kapat") : null };
+            Tr.ParaBicim(iptalCezasi, "₺"), rezYaz ? IslemButonu("noshow", r.Id, "No-show", "tehlike", "kapat") : null };
         }).ToList();
         govde.Children.Add(Ui.Kart(Ui.Tablo(
             new[]
@@ -93,18 +93,18 @@ public static class GunSonuSayfasi
             },
             gelmeyen, null, null, "Gelmeyen misafir yok.", true, null, true), "Gelmeyen misafirler (no-show adayı)"));
         pdf.Add(new Bolum("Gelmeyen misafirler (no-show adayı)",
-        new[] { "Rez.", "Misafir", "Oda", "Giriş", "Ödenen", "Önerilen bedel" }, p1, new[] { 4, 5 }));
+        new[] { "Rez.", "Misafir", "Oda", "Giriş", "Ödenen", "Önerilen bedel" }, gelmeyenPdf, new[] { 4, 5 }));
 
         // Süresi dolan opsiyonlar: kapora gelmemiş, opsiyon bitişi geçmiş rezervasyonlar; iptal edilince oda
         // satışa açılır.
-        var p2 = new List<string[]>();
-        var suDolan = app.Listele("rezervasyon", new Kosul { ["durum"] = "opsiyon", ["opsiyon_bitis <"] = simdi, ["kapora_alindi"] = 0 },
+        var opsiyonPdf = new List<string[]>();
+        var suresiDolan = app.Listele("rezervasyon", new Kosul { ["durum"] = "opsiyon", ["opsiyon_bitis <"] = simdi, ["kapora_alindi"] = 0 },
             "opsiyon_bitis ASC").Select(r =>
         {
-            p2.Add(new[] { r.Metin("rez_no"), app.GorunumAdi("misafir", r.Tam("misafir_id")), OdaMetni(r.Id),
+            opsiyonPdf.Add(new[] { r.Metin("rez_no"), app.GorunumAdi("misafir", r.Tam("misafir_id")), OdaMetni(r.Id),
             Tr.TarihBicim(r["giris_tarihi"]), Tr.TarihSaatBicim(r["opsiyon_bitis"]) });
             return new object?[] { Baglanti(r), app.GorunumAdi("misafir", r.Tam("misafir_id")), OdaMetni(r.Id),
-            Tr.TarihBicim(r["giris_tarihi"]), Tr.TarihSaatBicim(r["opsiyon_bitis"]), rezYaz ? Ot("iptal", r.Id, "İptal et, odayı aç", "ikincil", "kapat") : null };
+            Tr.TarihBicim(r["giris_tarihi"]), Tr.TarihSaatBicim(r["opsiyon_bitis"]), rezYaz ? IslemButonu("iptal", r.Id, "İptal et, odayı aç", "ikincil", "kapat") : null };
         }).ToList();
         govde.Children.Add(Ui.Kart(Ui.Tablo(
             new[]
@@ -112,9 +112,9 @@ public static class GunSonuSayfasi
         new TabloSutunu("Rez."), new TabloSutunu("Misafir", false, "2*"), new TabloSutunu("Oda", false, "2*"),
         new TabloSutunu("Giriş"), new TabloSutunu("Opsiyon bitişi"), new TabloSutunu("")
             },
-            suDolan, null, null, "Süresi dolan opsiyon yok.", true, null, true), "Süresi dolan opsiyonlar (kapora gelmedi)"));
+            suresiDolan, null, null, "Süresi dolan opsiyon yok.", true, null, true), "Süresi dolan opsiyonlar (kapora gelmedi)"));
         pdf.Add(new Bolum("Süresi dolan opsiyonlar (kapora gelmedi)",
-        new[] { "Rez.", "Misafir", "Oda", "Giriş", "Opsiyon bitişi" }, p2, []));
+        new[] { "Rez.", "Misafir", "Oda", "Giriş", "Opsiyon bitişi" }, opsiyonPdf, []));
 
         // Çıkışı yapılmamış konaklamalar + giden KBS kuyruğu özeti + faturası kesilmemiş çıkışlar.
         var cikmayan = app.Listele("rezervasyon", new Kosul { ["durum"] = "giris_yapti", ["cikis_tarihi <="] = bugun }, "cikis_tarihi ASC");
@@ -134,12 +134,12 @@ public static class GunSonuSayfasi
         Ui.Istatistik("Faturası kesilmemiş", faturasiz.Count.ToString(Inv), "fis", faturasiz.Count > 0 ? "mor" : "yesil", "son 60 gün")
         }, 3));
 
-        var p4 = new List<string[]>();
-        var r4 = faturasiz.Select(r =>
+        var faturasizPdf = new List<string[]>();
+        var faturasizSatirlari = faturasiz.Select(r =>
         {
-            p4.Add(new[] { r.Metin("rez_no"), app.GorunumAdi("misafir", r.Tam("misafir_id")), Tr.TarihBicim(r["cikis_tarihi"]), app.Goster("rezervasyon", "durum", r["durum"]), Tr.ParaBicim(r.Ondalik("genel_toplam"), "₺") });
+            faturasizPdf.Add(new[] { r.Metin("rez_no"), app.GorunumAdi("misafir", r.Tam("misafir_id")), Tr.TarihBicim(r["cikis_tarihi"]), app.Goster("rezervasyon", "durum", r["durum"]), Tr.ParaBicim(r.Ondalik("genel_toplam"), "₺") });
             return new object?[] { Baglanti(r), app.GorunumAdi("misafir", r.Tam("misafir_id")), Tr.TarihBicim(r["cikis_tarihi"]),
-            Ui.SecimRozeti(app, "rezervasyon", "durum", r["durum"]), Tr.ParaBicim(r.Ondalik("genel_toplam"), "₺"), faturaYaz ? Ot("fatura", r.Id, "Fatura taslağı", "ikincil", "fis") : null };
+            Ui.SecimRozeti(app, "rezervasyon", "durum", r["durum"]), Tr.ParaBicim(r.Ondalik("genel_toplam"), "₺"), faturaYaz ? IslemButonu("fatura", r.Id, "Fatura taslağı", "ikincil", "fis") : null };
         }).ToList();
         govde.Children.Add(Ui.Kart(Ui.Tablo(
             new[]
@@ -147,33 +147,33 @@ public static class GunSonuSayfasi
             new TabloSutunu("Rez."), new TabloSutunu("Misafir", false, "2*"), new TabloSutunu("Çıkış"),
             new TabloSutunu("Durum"), new TabloSutunu("Tutar", true), new TabloSutunu("")
         },
-            r4, null, null, "Faturası kesilmemiş çıkış yok.", true, null, true), "Faturası kesilmemiş çıkışlar"));
+            faturasizSatirlari, null, null, "Faturası kesilmemiş çıkış yok.", true, null, true), "Faturası kesilmemiş çıkışlar"));
         pdf.Add(new Bolum("Faturası kesilmemiş çıkışlar",
-        new[] { "Rez.", "Misafir", "Çıkış", "Durum", "Tutar" }, p4, [4]));
+        new[] { "Rez.", "Misafir", "Çıkış", "Durum", "Tutar" }, faturasizPdf, [4]));
 
         // Açık bakiye ve iade bekleyen rezervasyonlar: tahsilat veya iade kaydı buradan açılır.
-        bool tYaz = app.Kimlik.Izin("tahsilat", "yaz");
-        var p3 = new List<string[]>();
-        var r3 = app.Db.Satirlar(
+        bool tahsilatYaz = app.Kimlik.Izin("tahsilat", "yaz");
+        var bakiyePdf = new List<string[]>();
+        var bakiyeSatirlari = app.Db.Satirlar(
             "SELECT * FROM `rezervasyon` WHERE `durum` IN ('cikis_yapti','iptal','no_show') AND (`bakiye` > 0.009 OR `bakiye` < -0.009) ORDER BY `cikis_tarihi` DESC")
             .Select(r =>
         {
-            decimal bk = r.Ondalik("bakiye");
+            decimal bakiye = r.Ondalik("bakiye");
             long rid = r.Id;
-            UIElement bal;
-            if (bk > 0)
+            UIElement bakiyeHucre;
+            if (bakiye > 0)
             {
-                var kalin = Ui.Kalin(Tr.ParaBicim(bk, "₺"));
+                var kalin = Ui.Kalin(Tr.ParaBicim(bakiye, "₺"));
                 kalin.SetResourceReference(TextBlock.ForegroundProperty, "DangerBrush");
-                bal = kalin;
+                bakiyeHucre = kalin;
             }
             else
-                bal = Ui.Rozet("İade: " + Tr.ParaBicim(-bk, "₺"), "turuncu", true);
-            p3.Add(new[] { r.Metin("rez_no"), app.GorunumAdi("misafir", r.Tam("misafir_id")), app.Goster("rezervasyon", "durum", r["durum"]), bk > 0 ? Tr.ParaBicim(bk, "₺") : "İade: " + Tr.ParaBicim(-bk, "₺") });
+                bakiyeHucre = Ui.Rozet("İade: " + Tr.ParaBicim(-bakiye, "₺"), "turuncu", true);
+            bakiyePdf.Add(new[] { r.Metin("rez_no"), app.GorunumAdi("misafir", r.Tam("misafir_id")), app.Goster("rezervasyon", "durum", r["durum"]), bakiye > 0 ? Tr.ParaBicim(bakiye, "₺") : "İade: " + Tr.ParaBicim(-bakiye, "₺") });
             return new object?[] { Baglanti(r), app.GorunumAdi("misafir", r.Tam("misafir_id")), Ui.SecimRozeti(app, "rezervasyon", "durum", r["durum"]),
-            bal, tYaz ? Ui.Buton(bk > 0 ? "Tahsilat" : "İade gir", "hayalet", "cuzdan", () =>
+            bakiyeHucre, tahsilatYaz ? Ui.Buton(bakiye > 0 ? "Tahsilat" : "İade gir", "hayalet", "cuzdan", () =>
             {
-                if (Gezgin.YeniKayit("tahsilat", new { rezervasyon_id = rid, tur = bk > 0 ? "kalan_odeme" : "iade" }) is not null) b.Yenile();
+                if (Gezgin.YeniKayit("tahsilat", new { rezervasyon_id = rid, tur = bakiye > 0 ? "kalan_odeme" : "iade" }) is not null) b.Yenile();
             }) : null };
         }).ToList();
         govde.Children.Add(Ui.Kart(Ui.Tablo(
@@ -182,24 +182,24 @@ public static class GunSonuSayfasi
             new TabloSutunu("Rez."), new TabloSutunu("Misafir", false, "2*"), new TabloSutunu("Durum"),
             new TabloSutunu("Bakiye", true), new TabloSutunu("")
             },
-            r3, null, null, "Açık bakiye yok.", true, null, false), "Açık bakiye ve iade bekleyenler"));
-        pdf.Add(new Bolum("Açık bakiye ve iade bekleyenler", ["Rez.", "Misafir", "Durum", "Bakiye"], p3, [3]));
+            bakiyeSatirlari, null, null, "Açık bakiye yok.", true, null, false), "Açık bakiye ve iade bekleyenler"));
+        pdf.Add(new Bolum("Açık bakiye ve iade bekleyenler", ["Rez.", "Misafir", "Durum", "Bakiye"], bakiyePdf, [3]));
 
         // Günün tahsilat toplamı: yöntem x döviz, TL karşılığı.
         var toplamlar = app.Db.Satirlar(
             "SELECT `yontem`, `doviz`, COUNT(*) AS adet, COALESCE(SUM(CASE WHEN `tur` = 'iade' THEN -`tutar` ELSE `tutar` END),0) AS dvz, COALESCE(SUM(`net_tutar`),0) AS tl"
             + " FROM `tahsilat` WHERE `tarih` >= ? AND `tarih` <= ? GROUP BY `yontem`, `doviz` ORDER BY `yontem`, `doviz`",
             tarih + " 00:00:00", tarih + " 23:59:59");
-        var p5 = new List<string[]>();
-        var r5 = new List<object?[]>();
+        var tahsilatPdf = new List<string[]>();
+        var tahsilatSatirlari = new List<object?[]>();
         decimal toplamTl = 0, nakitTl = 0;
         foreach (var t in toplamlar)
         {
-            string d = Op.Doviz.TryGetValue(t.Metin("doviz"), out var dd) ? dd : t.Metin("doviz");
-            string[] row = [Yontemler.TryGetValue(t.Metin("yontem"), out var yy) ? yy : t.Metin("yontem"), d, t.Tam("adet").ToString(Inv),
-            Tr.SayiBicim(t.Ondalik("dvz"), 2) + " " + (Op.Doviz.TryGetValue(t.Metin("doviz"), out var ds) ? ds : string.Empty), Tr.ParaBicim(t.Ondalik("tl"), "₺")];
-            r5.Add(row.Cast<object?>().ToArray());
-            p5.Add(row);
+            string doviz = Op.Doviz.TryGetValue(t.Metin("doviz"), out var dovizAdi) ? dovizAdi : t.Metin("doviz");
+            string[] satir = [Yontemler.TryGetValue(t.Metin("yontem"), out var yontem) ? yontem : t.Metin("yontem"), doviz, t.Tam("adet").ToString(Inv),
+            Tr.SayiBicim(t.Ondalik("dvz"), 2) + " " + (Op.Doviz.TryGetValue(t.Metin("doviz"), out var birim) ? birim : string.Empty), Tr.ParaBicim(t.Ondalik("tl"), "₺")];
+            tahsilatSatirlari.Add(satir.Cast<object?>().ToArray());
+            tahsilatPdf.Add(satir);
             toplamTl += t.Ondalik("tl");
             if (t.Metin("yontem") == "nakit" && t.Metin("doviz") == "try") nakitTl += t.Ondalik("tl");
         }
@@ -212,13 +212,13 @@ public static class GunSonuSayfasi
         }));
         var tablo = Ui.Tablo(
             new[] { new TabloSutunu("Yöntem", false, "2*"), new TabloSutunu("Döviz"), new TabloSutunu("Adet", true), new TabloSutunu("Döviz tutarı", true), new TabloSutunu("TL karşılığı", true) },
-            r5, new object?[] { Ui.Kalin("Toplam"), "", "", "", Ui.Kalin(Tr.ParaBicim(toplamTl, "₺")) }, null, "Bu gün tahsilat yok.", true, null, false);
-        var tNot = Ui.Rozet("Kasada olması gereken TL nakit (günün hareketi): " + Tr.ParaBicim(nakitTl, "₺"), "mavi", true);
-        tNot.HorizontalAlignment = HorizontalAlignment.Left;
-        tNot.Margin = new Thickness(16, 10, 16, 14);
-        govde.Children.Add(Ui.Kart(Ui.Dikey(0, tablo, tNot), "Günün tahsilatı — " + Tr.TarihUzun(tarih), filtre));
+            tahsilatSatirlari, new object?[] { Ui.Kalin("Toplam"), "", "", "", Ui.Kalin(Tr.ParaBicim(toplamTl, "₺")) }, null, "Bu gün tahsilat yok.", true, null, false);
+        var kasaNotu = Ui.Rozet("Kasada olması gereken TL nakit (günün hareketi): " + Tr.ParaBicim(nakitTl, "₺"), "mavi", true);
+        kasaNotu.HorizontalAlignment = HorizontalAlignment.Left;
+        kasaNotu.Margin = new Thickness(16, 10, 16, 14);
+        govde.Children.Add(Ui.Kart(Ui.Dikey(0, tablo, kasaNotu), "Günün tahsilatı — " + Tr.TarihUzun(tarih), filtre));
         pdf.Add(new Bolum("Günün tahsilatı — " + Tr.TarihUzun(tarih),
-        ["Yöntem", "Döviz", "Adet", "Döviz tutarı", "TL karşılığı"], p5, [2, 3, 4]));
+        ["Yöntem", "Döviz", "Adet", "Döviz tutarı", "TL karşılığı"], tahsilatPdf, [2, 3, 4]));
 
         // Kat hizmetleri: yarının konaklama içi temizlik / çarşaf-havlu görevleri vardiya kapatılırken
         // buradan açılır.
@@ -226,8 +226,8 @@ public static class GunSonuSayfasi
         {
             string yarin = Op.GunEkle(bugun, 1);
             int acik = app.Say("oda_gorev", new Kosul { ["tarih"] = yarin, ["durum"] = new[] { "bekliyor", "basladi" } });
-            var govdeGorev = Ot("gorev", 0, "Yarının görevlerini oluştur", "ana");
-            if (govdeGorev is FrameworkElement gfe)
+            var gorevButonu = IslemButonu("gorev", 0, "Yarının görevlerini oluştur", "ana");
+            if (gorevButonu is FrameworkElement gfe)
                 gfe.HorizontalAlignment = HorizontalAlignment.Left;
             govde.Children.Add(Ui.Kart(Ui.Dikey(10,
             Ui.ZenginYazi(new object[]
@@ -236,7 +236,7 @@ public static class GunSonuSayfasi
                 + ((int)Op.AyarSayi(app, "carsaf_degisim_gun", 3)).ToString() + " gün) açar. Yarın için açık görev: ",
                 (acik.ToString(Inv), true), "."
             }),
-            govdeGorev), "Kat hizmetleri — yarın"));
+            gorevButonu), "Kat hizmetleri — yarın"));
         }
 
         return new SayfaIcerigi(govde)
@@ -245,26 +245,26 @@ public static class GunSonuSayfasi
                 () => Ozet(app, tarih, cikmayan.Count, kuyruk.Count, geciken, faturasiz.Count, nakitTl, toplamTl, pdf)) },
         };
 
-        void Islem(string islem, long pid)
+        void Islem(string islem, long id)
         {
             try
             {
                 if (islem == "noshow" && rezYaz)
                 {
-                    app.Kaydet("rezervasyon", new Kayit { ["durum"] = "no_show" }, pid, null, null);
-                    var rez = app.Bul("rezervasyon", pid);
+                    app.Kaydet("rezervasyon", new Kayit { ["durum"] = "no_show" }, id, null, null);
+                    var rez = app.Bul("rezervasyon", id);
                     app.Bildir("basari", rez.Metin("rez_no") + " no-show işaretlendi; bedel " + Tr.ParaBicim(rez.Ondalik("iptal_cezasi"), "₺") + ".");
-                    KayitIslemleri.Duyur("rezervasyon", pid);
+                    KayitIslemleri.Duyur("rezervasyon", id);
                 }
                 else if (islem == "iptal" && rezYaz)
                 {
-                    app.Kaydet("rezervasyon", new Kayit { ["durum"] = "iptal", ["iptal_nedeni"] = "Opsiyon süresi doldu, kapora gelmedi" }, pid, null, null);
+                    app.Kaydet("rezervasyon", new Kayit { ["durum"] = "iptal", ["iptal_nedeni"] = "Opsiyon süresi doldu, kapora gelmedi" }, id, null, null);
                     app.Bildir("basari", "Opsiyon iptal edildi; oda satışa açıldı.");
-                    KayitIslemleri.Duyur("rezervasyon", pid);
+                    KayitIslemleri.Duyur("rezervasyon", id);
                 }
                 else if (islem == "fatura" && faturaYaz)
                 {
-                    long fid = Op.FaturaOlustur(app, pid, null);
+                    long fid = Op.FaturaOlustur(app, id, null);
                     app.Bildir("basari", "Fatura taslağı oluşturuldu. Kontrol edip entegratöre aktarın.");
                     KayitIslemleri.Duyur("fatura", fid);
                     b.Yenile();
@@ -291,7 +291,7 @@ public static class GunSonuSayfasi
             b.Yenile();
         }
 
-        UIElement Ot(string islem, long id, string etiket, string tur = "ikincil", string ikon = "onay")
+        UIElement IslemButonu(string islem, long id, string etiket, string tur = "ikincil", string ikon = "onay")
             => Ui.Buton(etiket, tur, ikon, () => Islem(islem, id));
 
         string OdaMetni(long rid)
