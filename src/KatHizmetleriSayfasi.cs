@@ -37,7 +37,7 @@ public static class KatHizmetleriSayfasi
         long uid = app.Kimlik.KullaniciId ?? 0;
         bool kontrol = Op.AyarAcik(app, "kontrol_adimi");
         bool yaz = app.Kimlik.Izin("oda_gorev", "yaz");
-        bool QsFiltre(Kayit g) => !katMi || g.Bos("atanan_id") || g.Tam("atanan_id") == uid;
+        bool IslemYapabilir(Kayit g) => !katMi || g.Bos("atanan_id") || g.Tam("atanan_id") == uid;
 
         void Yurut(Action islem)
         {
@@ -63,14 +63,14 @@ public static class KatHizmetleriSayfasi
             bugun, bugun))
         {
             long oda = r.Tam("oda_id");
-            string kisi = BasHarf(((r.Metin("ad") + " " + r.Metin("soyad")).Trim()));
-            string gd = Op.Gun(r["giris"]), cd = Op.Gun(r["cikis"]);
-            string rd = r.Metin("durum");
-            if (gd == bugun && (rd == "opsiyon" || rd == "onayli"))
+            string kisi = BasHarf((r.Metin("ad") + " " + r.Metin("soyad")).Trim());
+            string girisGunu = Op.Gun(r["giris"]), cikisGunu = Op.Gun(r["cikis"]);
+            string rezDurum = r.Metin("durum");
+            if (girisGunu == bugun && (rezDurum == "opsiyon" || rezDurum == "onayli"))
                 giris[oda] = kisi + (r.Bos("gelis_saati") ? "" : " · " + Tr.AltMetin(r.Metin("gelis_saati"), 0, 5));
-            else if (cd == bugun && (rd == "giris_yapti" || rd == "cikis_yapti"))
-                cikis[oda] = kisi + (rd == "cikis_yapti" ? " · çıktı" : "");
-            else if (rd == "giris_yapti" && string.CompareOrdinal(gd, bugun) <= 0 && string.CompareOrdinal(cd, bugun) > 0)
+            else if (cikisGunu == bugun && (rezDurum == "giris_yapti" || rezDurum == "cikis_yapti"))
+                cikis[oda] = kisi + (rezDurum == "cikis_yapti" ? " · çıktı" : "");
+            else if (rezDurum == "giris_yapti" && string.CompareOrdinal(girisGunu, bugun) <= 0 && string.CompareOrdinal(cikisGunu, bugun) > 0)
                 iceride[oda] = kisi;
         }
 
@@ -81,7 +81,7 @@ public static class KatHizmetleriSayfasi
         foreach (var g in app.Listele("oda_gorev", new Kosul { ["durum"] = filtre, ["tarih <="] = yarin }, "tarih ASC, id ASC"))
         {
             if (g.Metin("durum") == "tamamlandi" && !kontrol) continue;
-            var hedef = QsFiltre(g) ? gorevler : diger;
+            var hedef = IslemYapabilir(g) ? gorevler : diger;
             if (!hedef.TryGetValue(g.Tam("oda_id"), out var liste)) hedef[g.Tam("oda_id")] = liste = new List<Kayit>();
             liste.Add(g);
         }
@@ -108,7 +108,7 @@ public static class KatHizmetleriSayfasi
             var baslikYazi = Ui.ZenginYazi(new object[] { (o.Metin("oda_no") + " ", true), o.Metin("ad") });
             baslikYazi.TextTrimming = TextTrimming.CharacterEllipsis; baslikYazi.TextWrapping = TextWrapping.NoWrap; baslikYazi.FontSize = 14; baslikYazi.VerticalAlignment = VerticalAlignment.Center;
             baslik.Children.Add(baslikYazi);
-            var gov = Ui.Dikey(8, baslik);
+            var govde = Ui.Dikey(8, baslik);
 
             var rozetler = new WrapPanel();
             void Rozet(string metin, string renk) { var r = Ui.Rozet(metin, renk); r.Margin = new Thickness(0, 0, 6, 4); rozetler.Children.Add(r); }
@@ -116,9 +116,9 @@ public static class KatHizmetleriSayfasi
             if (cikis.TryGetValue(oid, out var cAd)) Rozet("Bugün çıkış: " + cAd, "turuncu");
             if (iceride.TryGetValue(oid, out var iAd)) Rozet("İçeride: " + iAd, "mavi");
             if (!o.Bool("satisa_acik")) Rozet("Satışa kapalı", "gri");
-            if (rozetler.Children.Count > 0) gov.Children.Add(rozetler);
+            if (rozetler.Children.Count > 0) govde.Children.Add(rozetler);
 
-            var golar = Ui.Dikey(8);
+            var gorevPaneli = Ui.Dikey(8);
             foreach (var g in gorevler.TryGetValue(oid, out var og) ? og : [])
             {
                 long gid = g.Id;
@@ -145,10 +145,10 @@ public static class KatHizmetleriSayfasi
                     void Eylem(string islem, long gorev) => Yurut(() =>
                     {
                         var gorevKaydi = app.Bul("oda_gorev", gorev);
-                        if (gorevKaydi == null || !QsFiltre(gorevKaydi)) throw new Hata("Görev bulunamadı ya da size atanmamış.");
-                        var al = new Kayit { ["durum"] = islem == "basla" ? "basladi" : islem == "bitir" ? "tamamlandi" : "kontrol_edildi" };
-                        if (gorevKaydi.Bos("atanan_id") && islem != "kontrol") al["atanan_id"] = uid == 0 ? null : uid;
-                        app.Kaydet("oda_gorev", al, gorevKaydi.Id, null, KaydetSecenek.SessizSecenek);
+                        if (gorevKaydi == null || !IslemYapabilir(gorevKaydi)) throw new Hata("Görev bulunamadı ya da size atanmamış.");
+                        var guncel = new Kayit { ["durum"] = islem == "basla" ? "basladi" : islem == "bitir" ? "tamamlandi" : "kontrol_edildi" };
+                        if (gorevKaydi.Bos("atanan_id") && islem != "kontrol") guncel["atanan_id"] = uid == 0 ? null : uid;
+                        app.Kaydet("oda_gorev", guncel, gorevKaydi.Id, null, KaydetSecenek.SessizSecenek);
                         app.Bildir("basari", $"Oda {app.GorunumAdi("oda", gorevKaydi.Tam("oda_id"))}: {(islem == "basla" ? "görev başladı" : islem == "bitir" ? "görev tamamlandı" : "kontrol edildi, oda hazır")}.");
                     });
                     if (g.Metin("durum") == "bekliyor") { eylemler.Children.Add(Ui.Buton("Başladım", "ikincil", "saat", () => Eylem("basla", gid))); eylemler.Children.Add(Ui.Buton("Bitti", "basari", "tik", () => Eylem("bitir", gid))); }
@@ -156,28 +156,28 @@ public static class KatHizmetleriSayfasi
                     else if (g.Metin("durum") == "tamamlandi" && !katMi) eylemler.Children.Add(Ui.Buton("Kontrol edildi", "ana", "onay", () => Eylem("kontrol", gid)));
                 }
                 if (eylemler.Children.Count > 0) satir.Children.Add(eylemler);
-                golar.Children.Add(satir);
+                gorevPaneli.Children.Add(satir);
             }
             foreach (var g in diger.TryGetValue(oid, out var dg) ? dg : [])
             {
                 var digerYazi = Ui.Yazi($"{app.KullaniciAdi(g.Tam("atanan_id"))} · {(g.Metin("durum") == "basladi" ? "sürüyor" : "bekliyor")}", true, 11.5);
                 digerYazi.VerticalAlignment = VerticalAlignment.Center;
-                golar.Children.Add(Ui.Yatay(6, Ui.Rozet(TurAd.TryGetValue(g.Metin("tur"), out var dtad) ? dtad : g.Metin("tur"), "gri"), digerYazi));
+                gorevPaneli.Children.Add(Ui.Yatay(6, Ui.Rozet(TurAd.TryGetValue(g.Metin("tur"), out var dtad) ? dtad : g.Metin("tur"), "gri"), digerYazi));
             }
-            if (golar.Children.Count == 0 && durum != "temiz" && yaz)
+            if (gorevPaneli.Children.Count == 0 && durum != "temiz" && yaz)
             {
                 void Ac() => Yurut(() =>
                 {
                     long misafirli = app.Db.DegerTam("SELECT COUNT(*) FROM `rezervasyon_oda` k JOIN `rezervasyon` r ON r.`id` = k.`rezervasyon_id` WHERE k.`oda_id` = ? AND r.`durum` = 'giris_yapti' AND k.`giris` <= ? AND k.`cikis` > ?", oid, bugun, bugun);
-                    var yid = Op.GorevAc(app, oid, misafirli > 0 ? "konaklama_ici_temizlik" : "cikis_temizligi", bugun, "normal", "Panodan açıldı");
-                    if (yid != 0 && katMi) app.Kaydet("oda_gorev", new Kayit { ["atanan_id"] = uid }, yid, null, KaydetSecenek.SessizSecenek);
-                    app.Bildir(yid != 0 ? "basari" : "bilgi", yid != 0 ? "Temizlik görevi açıldı." : "Bu oda için bugün açık görev zaten var.");
+                    var gorevId = Op.GorevAc(app, oid, misafirli > 0 ? "konaklama_ici_temizlik" : "cikis_temizligi", bugun, "normal", "Panodan açıldı");
+                    if (gorevId != 0 && katMi) app.Kaydet("oda_gorev", new Kayit { ["atanan_id"] = uid }, gorevId, null, KaydetSecenek.SessizSecenek);
+                    app.Bildir(gorevId != 0 ? "basari" : "bilgi", gorevId != 0 ? "Temizlik görevi açıldı." : "Bu oda için bugün açık görev zaten var.");
                 });
                 var btn = Ui.Buton("Temizlik görevi aç", "ikincil", "ekle", Ac); btn.HorizontalAlignment = HorizontalAlignment.Left;
-                golar.Children.Add(btn);
+                gorevPaneli.Children.Add(btn);
             }
-            gov.Children.Add(golar.Children.Count > 0 ? (UIElement)golar : Ui.Ipucu("Görev yok."));
-            var kart = Ui.Kart(gov);
+            govde.Children.Add(gorevPaneli.Children.Count > 0 ? gorevPaneli : Ui.Ipucu("Görev yok."));
+            var kart = Ui.Kart(govde);
             kart.SetResourceReference(Border.BorderBrushProperty, RenkPaleti.Anahtar(TemizlikRenk.TryGetValue(durum, out var rnk) ? rnk : "gri"));
             kart.BorderThickness = new Thickness(4, 1, 1, 1);
             kartlar.Add(kart);
@@ -193,7 +193,7 @@ public static class KatHizmetleriSayfasi
                 Ui.Istatistik("Kontrol bekliyor", sayac["kontrol_bekliyor"].ToString(Inv), "goz", "mor"),
                 Ui.Istatistik("Hazır", sayac["temiz"].ToString(Inv), "onay", "yesil"),
             }, 4, 16, 200),
-            odalar.Count > 0 ? (UIElement)Ui.Izgara(kartlar, 3, 14, 280) : Ui.Bos("Henüz oda tanımlı değil.", "yatak"));
+            odalar.Count > 0 ? Ui.Izgara(kartlar, 3, 14, 280) : Ui.Bos("Henüz oda tanımlı değil.", "yatak"));
         // Oda arızası/satışa kapatma: kat görevlisi de bildirebilir (görev açılır).
         if (yaz)
         {
@@ -202,7 +202,7 @@ public static class KatHizmetleriSayfasi
             var kapat = Ui.Anahtar("Arıza giderilene kadar oda satışa kapatılsın");
             void ArizaBildir() => Yurut(() =>
             {
-                long oda = CY.Veri.Cevir.Tam(odaG.SeciliDeger);
+                long oda = Cevir.Tam(odaG.SeciliDeger);
                 string metin = Metin(aciklama.Deger);
                 if (oda == 0 || metin.Length == 0) throw new Hata("Odayı seçip arızayı kısaca yazın.");
                 int kapali = kapat.Kutu.IsChecked == true ? 1 : 0;
@@ -223,9 +223,9 @@ public static class KatHizmetleriSayfasi
                 int dilim = GorevBitti.Contains(r.Metin("durum")) ? 2 : r.Metin("durum") == "basladi" ? 1 : 0;
                 dizi[dilim] += (int)r.Tam("n");
             }
-            var sutun = Ui.Tablo([new("Personel", false, "2*"), new("Bekleyen"), new("Süren"), new("Biten")],
+            var isYukuTablosu = Ui.Tablo([new("Personel", false, "2*"), new("Bekleyen"), new("Süren"), new("Biten")],
                 isYuku.Select(kv => new object[] { kv.Key, kv.Value[0].ToString(Inv), kv.Value[1].ToString(Inv), kv.Value[2].ToString(Inv) }).ToList(), null, null, "Bugün görev yok.");
-            var altar = new WrapPanel { Margin = new Thickness(16, 12, 16, 14) };
+            var altDugmeler = new WrapPanel { Margin = new Thickness(16, 12, 16, 14) };
             if (yaz)
             {
                 void Planla() => Yurut(() =>
@@ -234,10 +234,10 @@ public static class KatHizmetleriSayfasi
                     app.Bildir(n > 0 ? "basari" : "bilgi", n > 0 ? $"Yarın için {n} görev açıldı." : "Yarın için açılacak yeni görev yok.");
                 });
                 var plan = Ui.Buton("Yarının konaklama içi görevlerini oluştur", "ikincil", "takvim", Planla); plan.Margin = new Thickness(0, 0, 8, 4);
-                altar.Children.Add(plan);
+                altDugmeler.Children.Add(plan);
             }
-            altar.Children.Add(Ui.Buton("Görev ata / düzenle", "hayalet", "kullanicilar", () => Gezgin.Liste("oda_gorev", new { durum = "bekliyor" })));
-            icerik.Children.Add(Ui.Kart(Ui.Dikey(0, sutun, altar), "Bugünkü iş yükü"));
+            altDugmeler.Children.Add(Ui.Buton("Görev ata / düzenle", "hayalet", "kullanicilar", () => Gezgin.Liste("oda_gorev", new { durum = "bekliyor" })));
+            icerik.Children.Add(Ui.Kart(Ui.Dikey(0, isYukuTablosu, altDugmeler), "Bugünkü iş yükü"));
         }
         return new SayfaIcerigi(icerik) { AltBaslik = Tr.TarihUzun(bugun) + " · önce bugün giriş olan kirli odalar, sonra çıkışlar" };
     }
