@@ -20,10 +20,10 @@ public static class KanalSenkronSayfasi
     private static void IcsKaydet(Uygulama app, Kayit oda)
     {
         var dosya = "odapano-" + Regex.Replace(oda.Metin("oda_no"), "[^A-Za-z0-9_-]+", "-") + ".ics";
-        var kaydet = Ileti.DosyaKaydet("iCal takvimi (*.ics)|*.ics", dosya);
-        if (kaydet == null) return;
-        File.WriteAllText(kaydet, Op.IcalUret(app, oda.Id), new System.Text.UTF8Encoding(false));
-        Gezgin.Bildir("basari", "Takvim dosyası kaydedildi: " + Path.GetFileName(kaydet));
+        var hedef = Ileti.DosyaKaydet("iCal takvimi (*.ics)|*.ics", dosya);
+        if (hedef == null) return;
+        File.WriteAllText(hedef, Op.IcalUret(app, oda.Id), new System.Text.UTF8Encoding(false));
+        Gezgin.Bildir("basari", "Takvim dosyası kaydedildi: " + Path.GetFileName(hedef));
     }
 
     public static object Ciz(Uygulama app, SayfaBaglami b)
@@ -163,8 +163,8 @@ public static class KanalSenkronSayfasi
                 else
                     kayitlar.Children.Add(Ui.Yazi(cakisma.Etiket, false, 12.5, false, true));
             }
-            var basT = Op.GunEkle(Op.Gun(blok["baslangic"]), -2);
-            eylemler.Children.Add(Ui.Buton("Doluluk takvimi", "hayalet", "izgara", () => Gezgin.Sayfa("doluluk", new { bas = basT })));
+            var takvimBas = Op.GunEkle(Op.Gun(blok["baslangic"]), -2);
+            eylemler.Children.Add(Ui.Buton("Doluluk takvimi", "hayalet", "izgara", () => Gezgin.Sayfa("doluluk", new { bas = takvimBas })));
             cakismaSatirlari.Add(new object?[] { app.GorunumAdi("oda", blok.Tam("oda_id")),
                 (kanalBaglanti != null ? app.GorunumAdi("kanal", kanalBaglanti.Tam("kanal_id")) : "iCal") + (blok.Bos("ozet") ? string.Empty : " · " + blok.Metin("ozet")),
                 Tr.TarihBicim(blok["baslangic"]) + " – " + Tr.TarihBicim(blok["bitis"]), kayitlar, eylemler });
