@@ -64,17 +64,17 @@ public static class OpRaporlar
         decimal toplamBrut = 0, toplamMatrah = 0;
         for (int i = 0; string.CompareOrdinal(ay, bit) <= 0 && i++ < 36; ay = (Tarih(ay) ?? Saat.Bugun).AddMonths(1).ToString("yyyy-MM-01", Inv))
         {
-            var bas0 = string.CompareOrdinal(bas, ay) >= 0 ? bas : ay;
-            var son0 = AySonu(ay);
-            var bit0 = string.CompareOrdinal(bit, son0) <= 0 ? bit : son0;
-            var m = DolulukHesap(app, bas0, bit0);
+            var ayBas = string.CompareOrdinal(bas, ay) >= 0 ? bas : ay;
+            var aySon = AySonu(ay);
+            var ayBit = string.CompareOrdinal(bit, aySon) <= 0 ? bit : aySon;
+            var m = DolulukHesap(app, ayBas, ayBit);
             // Geçen yıl aynı açıklık
-            var onceki = DolulukHesap(app, YilOnce(bas0), YilOnce(bit0));
+            var onceki = DolulukHesap(app, YilOnce(ayBas), YilOnce(ayBit));
             int ayNo = int.Parse(ay.Substring(5, 2), Inv);
-            var ayEt = AyAdlari[ayNo] + " " + ay[..4];
+            var ayEtiketi = AyAdlari[ayNo] + " " + ay[..4];
             aylik.Add(new object[]
             {
-                ayEt, m.Satilan.ToString(Inv), m.Musait.ToString(Inv),
+                ayEtiketi, m.Satilan.ToString(Inv), m.Musait.ToString(Inv),
                 Ui.IkiSatir("%" + Tr.SayiKisa(m.Doluluk, 4), onceki.Satilan > 0 ? "geçen yıl %" + Tr.SayiKisa(onceki.Doluluk, 4) : null),
                 Tr.ParaBicim(m.Brut), Tr.ParaBicim(m.Matrah), Tr.ParaBicim(m.Adr), Tr.ParaBicim(m.Revpar),
             });
@@ -132,23 +132,23 @@ public static class OpRaporlar
         decimal toplamBrut = 0, toplamKomisyon = 0, toplamNet = 0;
         foreach (var k in app.Listele("kanal", new Kosul(), "ad ASC"))
         {
-            var r = app.Db.Satirlar(
+            var rezervasyonlar = app.Db.Satirlar(
                 "SELECT `durum`, `gece`, `konaklama_tutari`, `indirim`, `komisyon_tutari`, `net_gelir`, `ekstra_toplam`, `olusturma`, `giris_tarihi` " +
                 "FROM `rezervasyon` WHERE `kanal_id` = ? AND `giris_tarihi` >= ? AND `giris_tarihi` <= ?", k.Id, bas, bit);
-            if (r.Count == 0) continue;
-            var dolu = r.Where(x => Dolu.Contains(x.Metin("durum"))).ToList();
-            int iptalSayisi = r.Count(x => x.Metin("durum") is "iptal" or "no_show");
+            if (rezervasyonlar.Count == 0) continue;
+            var dolu = rezervasyonlar.Where(x => Dolu.Contains(x.Metin("durum"))).ToList();
+            int iptalSayisi = rezervasyonlar.Count(x => x.Metin("durum") is "iptal" or "no_show");
             long gece = dolu.Sum(x => x.Tam("gece"));
             decimal brut = dolu.Sum(x => x.Ondalik("konaklama_tutari") - x.Ondalik("indirim"));
             decimal komisyon = dolu.Sum(x => x.Ondalik("komisyon_tutari"));
             decimal net = brut - komisyon;
-            decimal oncekeAlma = dolu.Count > 0 ? (decimal)dolu.Sum(x => Math.Max(0, GunFark(Gun(x["olusturma"]), x.Metin("giris_tarihi")))) / dolu.Count : 0;
+            decimal oncedenAlma = dolu.Count > 0 ? (decimal)dolu.Sum(x => Math.Max(0, GunFark(Gun(x["olusturma"]), x.Metin("giris_tarihi")))) / dolu.Count : 0;
             satirlar.Add(new object[]
             {
                 k.Metin("ad"), dolu.Count.ToString(Inv), gece.ToString(Inv), Tr.ParaBicim(brut), Tr.ParaBicim(komisyon),
                 Ui.Kalin(Tr.ParaBicim(net)), Tr.ParaBicim(gece > 0 ? net / gece : 0m),
-                "%" + Tr.SayiKisa(r.Count > 0 ? (decimal)iptalSayisi / r.Count * 100 : 0m, 1),
-                Tr.SayiKisa(Math.Round(oncekeAlma, 0, MidpointRounding.AwayFromZero), 0) + " gün",
+                "%" + Tr.SayiKisa(rezervasyonlar.Count > 0 ? (decimal)iptalSayisi / rezervasyonlar.Count * 100 : 0m, 1),
+                Tr.SayiKisa(Math.Round(oncedenAlma, 0, MidpointRounding.AwayFromZero), 0) + " gün",
             });
             grafik.Add((k.Metin("ad"), (double)Yuvarla(net, 2)));
             toplamAdet += dolu.Count;
@@ -182,12 +182,12 @@ public static class OpRaporlar
     {
         var ay = Metin(b.Al("ay", ""));
         if (!Regex.IsMatch(ay, @"^\d{4}-\d{2}$")) ay = Saat.Simdi.ToString("yyyy-MM", Inv);
-        var basI = ay + "-01";
-        var sonI = AySonu(basI);
+        var ayBas = ay + "-01";
+        var aySon = AySonu(ayBas);
 
         var faturalar = app.Listele("fatura", new Kosul
         {
-            ["tarih >="] = basI, ["tarih <="] = sonI, ["durum !="] = "iptal",
+            ["tarih >="] = ayBas, ["tarih <="] = aySon, ["durum !="] = "iptal",
         }, "tarih ASC, id ASC");
 
         var aylar = new List<SecimOgesi>();
@@ -240,7 +240,7 @@ public static class OpRaporlar
         // Bu ayda çıkışı yapılmış fakat faturası olmayan konaklamalar: belge kesilmeyen geliri gösterir
         long eksik = app.Db.DegerTam(
             "SELECT COUNT(*) FROM `rezervasyon` r WHERE r.`durum` = 'cikis_yapti' AND r.`cikis_tarihi` >= ? AND r.`cikis_tarihi` <= ? " +
-            "AND NOT EXISTS (SELECT 1 FROM `fatura` f WHERE f.`rezervasyon_id` = r.`id` AND f.`durum` <> 'iptal')", basI, sonI);
+            "AND NOT EXISTS (SELECT 1 FROM `fatura` f WHERE f.`rezervasyon_id` = r.`id` AND f.`durum` <> 'iptal')", ayBas, aySon);
         var icerik = Ui.Dikey(16, filtre);
         if (eksik > 0)
             icerik.Children.Add(Ui.Uyari($"Bu ay çıkışı yapılmış {eksik} rezervasyonun faturası yok. Beyandan önce Gün sonu ekranından fatura taslağı oluşturun.", "uyari"));
