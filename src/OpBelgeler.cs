@@ -93,13 +93,13 @@ public static class OpBelgeler
         // Konum linki: ilk odanın kaydında varsa o, yoksa tesis ayarı.
         Kayit oda = odalar.Count > 0 ? app.Bul("oda", odalar[0].Tam("oda_id")) ?? new Kayit() : new Kayit();
         string konum = !oda.Bos("konum_linki") ? oda.Metin("konum_linki") : Cevir.Metin(app.SektorAyar("konum_linki", ""));
-        int iptal = (int)Op.AyarSayi(app, "ucretsiz_iptal_gun", 7);
+        int iptalGun = (int)Op.AyarSayi(app, "ucretsiz_iptal_gun", 7);
         bool noShowKapora = Cevir.Metin(app.SektorAyar("noshow_ceza", "ilk_gece")) == "kapora";
         string iban = Cevir.Metin(app.SektorAyar("iban", ""));
         string not = $"**Fiyatlara KDV ve konaklama vergisi dahildir. / Prices include VAT and accommodation tax.**\n"
-            + $"İptal politikası: girişten {iptal} gün öncesine kadar ücretsiz iptal; daha sonraki iptallerde alınan kapora iade edilmez. "
+            + $"İptal politikası: girişten {iptalGun} gün öncesine kadar ücretsiz iptal; daha sonraki iptallerde alınan kapora iade edilmez. "
             + $"Gelmeme (no-show) durumunda {(noShowKapora ? "kapora" : "ilk gece")} bedeli tahsil edilir.\n"
-            + $"Cancellation policy: free cancellation up to {iptal} days before arrival; later cancellations forfeit the deposit. "
+            + $"Cancellation policy: free cancellation up to {iptalGun} days before arrival; later cancellations forfeit the deposit. "
             + $"No-show: {(noShowKapora ? "the deposit" : "the first night")} is charged."
             + (iban.Length > 0 ? $"\nIBAN: **{K(iban)}** (açıklama / reference: {K(r.Metin("rez_no"))})" : "")
             + (konum.Length > 0 ? $"\nKonum / Location: {K(konum)}" : "")
@@ -166,8 +166,8 @@ public static class OpBelgeler
             + "Your ID data is processed to notify the police (Identity Notification Law No. 1774), to "
             + "perform the accommodation contract and for tax obligations under Turkish data protection "
             + "law (KVKK).");
-        long? kul = app.Kimlik.KullaniciId;
-        string? resepsiyon = kul is not null and not 0 ? app.KullaniciAdi(kul) : null;
+        long? kullaniciId = app.Kimlik.KullaniciId;
+        string? resepsiyon = kullaniciId is not null and not 0 ? app.KullaniciAdi(kullaniciId) : null;
         b.Imzalar(new[]
         {
             new Imza("Misafir / Guest", null, "İmza / Signature"),
@@ -195,12 +195,12 @@ public static class OpBelgeler
         foreach (var k in app.Kalemler("rezervasyon", r.Id))
         {
             string odaAdi = K(app.GorunumAdi("oda", k.Tam("oda_id")));
-            string dok = k.Metin("fiyat_dokumu").Trim();
-            if (dok.Length > 0 && k.Bos("fiyat_elle"))
-                foreach (var satir in dok.Split('\n'))
+            string dokum = k.Metin("fiyat_dokumu").Trim();
+            if (dokum.Length > 0 && k.Bos("fiyat_elle"))
+                foreach (var satir in dokum.Split('\n'))
                 {
-                    var p = satir.Split(": ", 2);
-                    satirlar.Add(new[] { odaAdi, K(p[0]), p.Length > 1 ? K(p[1]) : "" });
+                    var parca = satir.Split(": ", 2);
+                    satirlar.Add(new[] { odaAdi, K(parca[0]), parca.Length > 1 ? K(parca[1]) : "" });
                 }
             satirlar.Add(new[] { "**" + odaAdi + "**", "**" + Tr.TarihBicim(k["giris"]) + " – " + Tr.TarihBicim(k["cikis"]) + " · " + k.Tam("gece") + " gece**", "**" + Tr.ParaBicim(k.Ondalik("tutar"), "₺") + "**" });
         }
