@@ -21,9 +21,9 @@ public static class OpDemo
     static string Zaman(DateTime t) => t.ToString("yyyy-MM-dd HH:mm:ss", Inv);
 
     /// <summary>Fiyatı 50'nin katına yuvarlar.</summary>
-    static decimal Yuv(decimal x) => Op.Yuvarla(x / 50m, 0) * 50m;
+    static decimal Yuvarla50(decimal x) => Op.Yuvarla(x / 50m, 0) * 50m;
 
-    public static void Yukle(CY.Veri.Uygulama app)
+    public static void Yukle(Uygulama app)
     {
         Demo.Tohum(42);
         var s = KaydetSecenek.SessizSecenek;
@@ -109,7 +109,7 @@ public static class OpDemo
                 app.Kaydet("fiyat_donemi", new Kayit
                 {
                     ["oda_tipi_id"] = tipIds[t.Kod], ["ad"] = d.Ad, ["baslangic"] = d.Bas, ["bitis"] = d.Bit,
-                    ["gecelik_fiyat"] = Yuv(t.Fiyat * d.Carpan), ["hafta_sonu_fiyat"] = Yuv(t.Fiyat * d.HsCarpan),
+                    ["gecelik_fiyat"] = Yuvarla50(t.Fiyat * d.Carpan), ["hafta_sonu_fiyat"] = Yuvarla50(t.Fiyat * d.HsCarpan),
                     ["min_gece"] = d.MinGece, ["oncelik"] = 0, ["aktif"] = 1,
                 }, sessiz: s);
             }
@@ -124,8 +124,8 @@ public static class OpDemo
             app.Kaydet("fiyat_donemi", new Kayit
             {
                 ["oda_tipi_id"] = tipIds["DLX"], ["ad"] = d.Ad, ["baslangic"] = d.Bas, ["bitis"] = d.Bit,
-                ["gecelik_fiyat"] = Yuv(3400m * d.Carpan), ["hafta_sonu_fiyat"] = Yuv(3400m * d.HsCarpan),
-                ["kanal_id"] = em("Booking.com"), ["oncelik"] = 1, ["aktif"] = 1,
+                ["gecelik_fiyat"] = Yuvarla50(3400m * d.Carpan), ["hafta_sonu_fiyat"] = Yuvarla50(3400m * d.HsCarpan),
+                ["kanal_id"] = KanalId("Booking.com"), ["oncelik"] = 1, ["aktif"] = 1,
             }, sessiz: s);
         }
 
@@ -166,12 +166,12 @@ public static class OpDemo
         foreach (var b in new (string Tur, string No, long? Oda, string Kurum, string Bas, string? Bit)[]
         {
             ("turizm_isletme_belgesi", "2019-48-0156", null, "Kültür ve Turizm Bakanlığı", "2019-04-12", null),
-            ("izin_7464", "48-7464-2025-000312", odaIds[9], "Muğla İl Kültür ve Turizm Müdürlüğü", el(-340), el(25)),
+            ("izin_7464", "48-7464-2025-000312", odaIds[9], "Muğla İl Kültür ve Turizm Müdürlüğü", BugunEkle(-340), BugunEkle(25)),
             ("isyeri_acma_ruhsati", "FTH-2019-7781", null, "Fethiye Belediyesi", "2019-03-02", null),
-            ("yangin_raporu", "ITF-2025-1182", null, "Fethiye İtfaiye Müdürlüğü", el(-371), el(-6)),
-            ("zorunlu_sigorta", "DASK-77120934 / YNG-55102", null, "Anadolu Sigorta", el(-225), el(140)),
-            ("su_analizi", "HLK-2026-0458", odaIds[9], "Halk Sağlığı Laboratuvarı", el(-162), el(18)),
-            ("surdurulebilir_turizm_sertifikasi", "STP-1-2025-0091", null, "Kültür ve Turizm Bakanlığı", el(-165), el(200)),
+            ("yangin_raporu", "ITF-2025-1182", null, "Fethiye İtfaiye Müdürlüğü", BugunEkle(-371), BugunEkle(-6)),
+            ("zorunlu_sigorta", "DASK-77120934 / YNG-55102", null, "Anadolu Sigorta", BugunEkle(-225), BugunEkle(140)),
+            ("su_analizi", "HLK-2026-0458", odaIds[9], "Halk Sağlığı Laboratuvarı", BugunEkle(-162), BugunEkle(18)),
+            ("surdurulebilir_turizm_sertifikasi", "STP-1-2025-0091", null, "Kültür ve Turizm Bakanlığı", BugunEkle(-165), BugunEkle(200)),
             ("verbis", "VERBİS kayıt", null, "KVKK Kurumu", "2021-06-30", null),
         })
         {
@@ -201,7 +201,7 @@ public static class OpDemo
             ("Marco", "Rossi", "ita", "en", "erkek", "+39 347 "),
             ("Katarzyna", "Nowak", "pol", "en", "kadin", "+48 601 "),
         };
-        int yi = 0;
+        int yabanciSira = 0;
 
         // E-posta için harf sadeleştirme
         var harf = new Dictionary<string, string>
@@ -270,10 +270,10 @@ public static class OpDemo
         foreach (Plan p in planlar)
         {
             int oda = p.Oda;
-            string giris = el(p.Bas);
-            string cikis = el(p.Bas + p.Gece);
+            string giris = BugunEkle(p.Bas);
+            string cikis = BugunEkle(p.Bas + p.Gece);
             string kanalAd = p.Kanal ?? KanalSec(oda);
-            Kayit kn = kanal[kanalAd];
+            Kayit kanalKaydi = kanal[kanalAd];
             bool ota = kanalAd is "Booking.com" or "Airbnb" or "Expedia";
             bool yabanciMi = Demo.Olasilik(ota ? 60 : 15);
 
@@ -298,7 +298,7 @@ public static class OpDemo
                 {
                     ek = new Kayit();
                 }
-                misafirId = kisiKaydi(p.Ozel != "kurumsal" && yabanciMi, null, ek);
+                misafirId = KisiKaydi(p.Ozel != "kurumsal" && yabanciMi, null, ek);
             }
             if (p.Ozel == "kara")
             {
@@ -324,7 +324,7 @@ public static class OpDemo
             }
 
             string durum = p.Son is "opsiyon" or "opsiyon_dustu" ? "opsiyon" : "onayli";
-            string? kanalRezNo = kn.Metin("tur") == "ota" ? Demo.Sayi(3_100_000_000, 4_999_999_999).ToString(Inv) : null;
+            string? kanalRezNo = kanalKaydi.Metin("tur") == "ota" ? Demo.Sayi(3_100_000_000, 4_999_999_999).ToString(Inv) : null;
             string gelisSaati = Demo.Sec("14:00", "15:30", "16:00", "17:30", "19:00", "21:30");
             string? ozelIstek = Demo.Olasilik(25)
                 ? Demo.Sec("Bebek yatağı rica ediyoruz.", "Balayı çifti — odaya çiçek.", "Glütensiz kahvaltı.",
@@ -332,7 +332,7 @@ public static class OpDemo
                 : null;
             var rez = new Kayit
             {
-                ["misafir_id"] = misafirId, ["kanal_id"] = kn.Id, ["durum"] = durum, ["kanal_rez_no"] = kanalRezNo,
+                ["misafir_id"] = misafirId, ["kanal_id"] = kanalKaydi.Id, ["durum"] = durum, ["kanal_rez_no"] = kanalRezNo,
                 ["pansiyon_tipi"] = tip == "VIL" ? "sadece_oda" : "oda_kahvalti", ["gelis_saati"] = gelisSaati,
                 ["indirim"] = 0, ["ozel_istek"] = ozelIstek,
             };
@@ -353,13 +353,13 @@ public static class OpDemo
             Kayit rezK = app.Bul("rezervasyon", rezId)!;
 
             // direkt kanalda ara sıra %5 indirim
-            if (kn.Metin("tur") == "direkt" && Demo.Olasilik(30))
+            if (kanalKaydi.Metin("tur") == "direkt" && Demo.Olasilik(30))
             {
-                app.Kaydet("rezervasyon", new Kayit { ["indirim"] = Yuv(rezK.Ondalik("konaklama_tutari") * 0.05m) }, rezId, sessiz: s);
+                app.Kaydet("rezervasyon", new Kayit { ["indirim"] = Yuvarla50(rezK.Ondalik("konaklama_tutari") * 0.05m) }, rezId, sessiz: s);
                 rezK = app.Bul("rezervasyon", rezId)!;
             }
 
-            bool kanalTahsil = kn.Metin("tahsilat_modeli") == "kanal_tahsil_eder";
+            bool kanalTahsil = kanalKaydi.Metin("tahsilat_modeli") == "kanal_tahsil_eder";
             Kayit misafir = app.Bul("misafir", misafirId)!;
             string? doviz = null;
             if (misafir.Metin("uyruk") is "deu" or "nld" or "fra" or "ita")
@@ -374,13 +374,13 @@ public static class OpDemo
             // kapora: alınmış ya da vadesi yazılmış
             if (durum == "onayli" && !kanalTahsil && rezK.Ondalik("kapora_tutari") > 0 && (p.Bas <= 2 || !Demo.Olasilik(30)))
             {
-                string kaporaGunu = p.Bas <= 0 ? el(p.Bas - (int)Demo.Sayi(5, 25)) : el(-(int)Demo.Sayi(0, 8));
-                tahsilatDovizli(rezId, kaporaGunu + " " + Demo.Sec("10:12", "11:40", "14:05", "16:30") + ":00", "kapora",
+                string kaporaGunu = p.Bas <= 0 ? BugunEkle(p.Bas - (int)Demo.Sayi(5, 25)) : BugunEkle(-(int)Demo.Sayi(0, 8));
+                TahsilatDovizli(rezId, kaporaGunu + " " + Demo.Sec("10:12", "11:40", "14:05", "16:30") + ":00", "kapora",
                     rezK.Ondalik("kapora_tutari"), kanalAd == "Booking.com" ? "kredi_karti" : "havale_eft");
             }
             else if (durum == "onayli" && !kanalTahsil && p.Bas > 2)
             {
-                db.Guncelle("rezervasyon", new Kayit { ["kapora_vade"] = el(Demo.Sec(-1, 1, 2)) }, rezId);
+                db.Guncelle("rezervasyon", new Kayit { ["kapora_vade"] = BugunEkle(Demo.Sec(-1, 1, 2)) }, rezId);
             }
 
             if (p.Son is "iptal" or "iptal_gecmis")
@@ -389,7 +389,7 @@ public static class OpDemo
                 {
                     ["durum"] = "iptal",
                     ["iptal_nedeni"] = Demo.Sec("Uçuş iptali", "Sağlık sorunu", "Tarih değişikliği — yeniden arayacak"),
-                    ["iptal_cezasi"] = p.Son == "iptal" ? (object?)0 : null,
+                    ["iptal_cezasi"] = p.Son == "iptal" ? 0 : null,
                 }, rezId, sessiz: s);
             }
             else if (p.Son == "no_show")
@@ -406,11 +406,11 @@ public static class OpDemo
                 var kisiler = new List<(long Id, string Yakinlik)> { (misafirId, "kendisi") };
                 if (yetiskin >= 2 && Demo.Olasilik(55))
                 {
-                    kisiler.Add((kisiKaydi(misafir.Metin("uyruk") != "tur", misafir.Metin("soyad")), "es"));
+                    kisiler.Add((KisiKaydi(misafir.Metin("uyruk") != "tur", misafir.Metin("soyad")), "es"));
                 }
                 if (p.Ozel is "aile" or "villa")
                 {
-                    kisiler.Add((kisiKaydi(misafir.Metin("uyruk") != "tur", misafir.Metin("soyad")), "cocuk"));
+                    kisiler.Add((KisiKaydi(misafir.Metin("uyruk") != "tur", misafir.Metin("soyad")), "cocuk"));
                 }
                 foreach (var (kisiId, yakinlik) in kisiler)
                 {
@@ -433,11 +433,11 @@ public static class OpDemo
                     long adet = Demo.Sayi(0, 3);
                     for (int j = 0; j < adet; j++)
                     {
-                        var x = Demo.Sec(ekstralar);
+                        var ekstra = Demo.Sec(ekstralar);
                         app.Kaydet("folyo_kalem", new Kayit
                         {
-                            ["rezervasyon_id"] = rezId, ["tarih"] = el((int)Demo.Sayi(p.Bas, sonGun)), ["tur"] = x.Tur,
-                            ["aciklama"] = x.Aciklama, ["miktar"] = x.Miktar, ["birim_fiyat"] = x.Fiyat,
+                            ["rezervasyon_id"] = rezId, ["tarih"] = BugunEkle((int)Demo.Sayi(p.Bas, sonGun)), ["tur"] = ekstra.Tur,
+                            ["aciklama"] = ekstra.Aciklama, ["miktar"] = ekstra.Miktar, ["birim_fiyat"] = ekstra.Fiyat,
                         }, sessiz: s);
                     }
                 }
@@ -450,19 +450,19 @@ public static class OpDemo
                         : cikis + " 10:" + Demo.Sayi(10, 59).ToString(Inv) + ":00";
                     if (kanalTahsil)
                     {
-                        tahsilatDovizli(rezId, cikisZamani, "kalan_odeme", rezK.Ondalik("bakiye"), "kanal_tahsil_etti");
+                        TahsilatDovizli(rezId, cikisZamani, "kalan_odeme", rezK.Ondalik("bakiye"), "kanal_tahsil_etti");
                     }
                     else
                     {
                         string yontem = Demo.Sec("kredi_karti", "kredi_karti", "nakit");
                         string? odemeDovizi = doviz != null && Demo.Olasilik(60) ? doviz : null;
-                        tahsilatDovizli(rezId, cikisZamani, "kalan_odeme", rezK.Ondalik("bakiye"), yontem, odemeDovizi);
+                        TahsilatDovizli(rezId, cikisZamani, "kalan_odeme", rezK.Ondalik("bakiye"), yontem, odemeDovizi);
                     }
                     app.Kaydet("rezervasyon", new Kayit { ["durum"] = "cikis_yapti" }, rezId, sessiz: s);
                     if (p.Son == "cikis")
                     {
                         db.Sorgu("UPDATE `konaklayan` SET `kbs_cikis_durumu` = 'bildirildi', `kbs_cikis_zamani` = ? WHERE `rezervasyon_id` = ?",
-                            new object[] { cikis + " 11:35:00", rezId });
+                            cikis + " 11:35:00", rezId);
                         cikisYapanlar.Add(rezId);
                         if (tekrar.Count < 4 && Demo.Olasilik(30))
                         {
@@ -473,25 +473,25 @@ public static class OpDemo
                 else if (kanalTahsil)
                 {
                     rezK = app.Bul("rezervasyon", rezId)!;
-                    tahsilatDovizli(rezId, girisZamani, "ara_odeme",
+                    TahsilatDovizli(rezId, girisZamani, "ara_odeme",
                         rezK.Ondalik("konaklama_tutari") - rezK.Ondalik("indirim"), "kanal_tahsil_etti");
                 }
             }
         }
 
         // İki odalı grup rezervasyonu
-        long grupMisafir = kisiKaydi(false, null, new Kayit { ["notlar"] = "İki oda yan yana olsun; çocuklar için ek yastık." });
+        long grupMisafir = KisiKaydi(false, null, new Kayit { ["notlar"] = "İki oda yan yana olsun; çocuklar için ek yastık." });
         long grupRez = app.Kaydet("rezervasyon", new Kayit
         {
-            ["misafir_id"] = grupMisafir, ["kanal_id"] = em("Web sitesi"), ["durum"] = "onayli",
+            ["misafir_id"] = grupMisafir, ["kanal_id"] = KanalId("Web sitesi"), ["durum"] = "onayli",
             ["pansiyon_tipi"] = "oda_kahvalti", ["ozel_istek"] = "Yan yana iki oda.",
         }, null, new[]
         {
-            new Kayit { ["oda_id"] = odaIds[3], ["giris"] = el(16), ["cikis"] = el(19), ["yetiskin"] = 2, ["cocuk"] = 0 },
-            new Kayit { ["oda_id"] = odaIds[4], ["giris"] = el(16), ["cikis"] = el(19), ["yetiskin"] = 1, ["cocuk"] = 2, ["cocuk_yaslari"] = "5, 11" },
+            new Kayit { ["oda_id"] = odaIds[3], ["giris"] = BugunEkle(16), ["cikis"] = BugunEkle(19), ["yetiskin"] = 2, ["cocuk"] = 0 },
+            new Kayit { ["oda_id"] = odaIds[4], ["giris"] = BugunEkle(16), ["cikis"] = BugunEkle(19), ["yetiskin"] = 1, ["cocuk"] = 2, ["cocuk_yaslari"] = "5, 11" },
         }, sessiz: s);
         Kayit grup = app.Bul("rezervasyon", grupRez)!;
-        tahsilatDovizli(grupRez, el(-2) + " 13:20:00", "kapora", grup.Ondalik("kapora_tutari"), "havale_eft");
+        TahsilatDovizli(grupRez, BugunEkle(-2) + " 13:20:00", "kapora", grup.Ondalik("kapora_tutari"), "havale_eft");
 
         if (karaListe.HasValue)
         {
@@ -502,8 +502,7 @@ public static class OpDemo
         }
 
         // Kat hizmetleri: geçmiş görevler kontrol edilmiş, bugünküler atanmış
-        foreach (Kayit g in db.Satirlar("SELECT `id`, `tarih` FROM `oda_gorev` WHERE `durum` = 'bekliyor' AND `tarih` < ? ORDER BY `tarih`, `id`",
-            new object[] { bugun }))
+        foreach (Kayit g in db.Satirlar("SELECT `id`, `tarih` FROM `oda_gorev` WHERE `durum` = 'bekliyor' AND `tarih` < ? ORDER BY `tarih`, `id`", bugun))
         {
             string baslama = Op.Gun(g["tarih"]) + " 11:" + Demo.Sayi(30, 55).ToString(Inv) + ":00";
             long atanan = Demo.Sec(kat, kat2);
@@ -513,14 +512,12 @@ public static class OpDemo
                 ["durum"] = "kontrol_edildi", ["atanan_id"] = atanan, ["baslama"] = baslama, ["bitis"] = bitis,
             }, g.Id, sessiz: s);
         }
-        foreach (long gorevId in db.KolonTam("SELECT `id` FROM `oda_gorev` WHERE `durum` = 'bekliyor' AND `tarih` = ?",
-            new object[] { bugun }))
+        foreach (long gorevId in db.KolonTam("SELECT `id` FROM `oda_gorev` WHERE `durum` = 'bekliyor' AND `tarih` = ?", bugun))
         {
             app.Kaydet("oda_gorev", new Kayit { ["atanan_id"] = kat }, gorevId, sessiz: s);
         }
         Op.KonaklamaIciGorevler(app, bugun);
-        long devamEden = db.DegerTam("SELECT `id` FROM `oda_gorev` WHERE `tur` IN ('konaklama_ici_temizlik','carsaf_havlu') AND `tarih` = ? AND `durum` = 'bekliyor' ORDER BY `id`",
-            new object[] { bugun });
+        long devamEden = db.DegerTam("SELECT `id` FROM `oda_gorev` WHERE `tur` IN ('konaklama_ici_temizlik','carsaf_havlu') AND `tarih` = ? AND `durum` = 'bekliyor' ORDER BY `id`", bugun);
         if (devamEden != 0)
         {
             var gorev = new Kayit { ["durum"] = "basladi", ["atanan_id"] = kat2 };
@@ -534,44 +531,44 @@ public static class OpDemo
         }, sessiz: s);
         app.Kaydet("oda_gorev", new Kayit
         {
-            ["oda_id"] = odaIds[0], ["tarih"] = el(-7), ["tur"] = "ariza", ["oncelik"] = "acil", ["durum"] = "tamamlandi",
-            ["atanan_id"] = kat, ["baslama"] = el(-7) + " 09:10:00", ["bitis"] = el(-7) + " 10:05:00", ["maliyet"] = 450,
+            ["oda_id"] = odaIds[0], ["tarih"] = BugunEkle(-7), ["tur"] = "ariza", ["oncelik"] = "acil", ["durum"] = "tamamlandi",
+            ["atanan_id"] = kat, ["baslama"] = BugunEkle(-7) + " 09:10:00", ["bitis"] = BugunEkle(-7) + " 10:05:00", ["maliyet"] = 450,
             ["aciklama"] = "Banyo gideri tıkandı, tesisatçı açtı.",
         }, sessiz: s);
         app.Kaydet("oda_gorev", new Kayit
         {
-            ["oda_id"] = odaIds[1], ["tarih"] = el(1), ["tur"] = "derin_temizlik", ["oncelik"] = "normal", ["durum"] = "bekliyor",
+            ["oda_id"] = odaIds[1], ["tarih"] = BugunEkle(1), ["tur"] = "derin_temizlik", ["oncelik"] = "normal", ["durum"] = "bekliyor",
             ["atanan_id"] = kat2, ["aciklama"] = "Sezon sonu derin temizlik: perdeler, kilimler, cam ve fuga.",
         }, sessiz: s);
         app.Kaydet("oda_gorev", new Kayit
         {
-            ["oda_id"] = odaIds[8], ["tarih"] = el(2), ["tur"] = "bakim", ["oncelik"] = "dusuk", ["durum"] = "bekliyor",
+            ["oda_id"] = odaIds[8], ["tarih"] = BugunEkle(2), ["tur"] = "bakim", ["oncelik"] = "dusuk", ["durum"] = "bekliyor",
             ["aciklama"] = "Şömine bacası temizliği (kış öncesi).",
         }, sessiz: s);
 
         // iCal bağlantıları — sonuncusu hata veren bağlantı
-        foreach (var ic in new (int Oda, string Kanal, string Url, (string Uid, string Bas, string Bit, string Ozet)[]? Olaylar)[]
+        foreach (var baglanti in new (int Oda, string Kanal, string Url, (string Uid, string Bas, string Bit, string Ozet)[]? Olaylar)[]
         {
             (0, "Booking.com", "https://ical.booking.com/v1/export?t=8f3c2a91-4d7e-4b6a-9c1e-1a2b3c4d5e6f",
-             [("bk-5512873301", el(11), el(14), "CLOSED - Not available")]),
+             [("bk-5512873301", BugunEkle(11), BugunEkle(14), "CLOSED - Not available")]),
             (3, "Booking.com", "https://ical.booking.com/v1/export?t=27b1d0e4-9a5c-4f3e-8b2d-6c7e8f9a0b1c",
-             [("bk-5512870044", el(4), el(7), "CLOSED - Not available")]),
+             [("bk-5512870044", BugunEkle(4), BugunEkle(7), "CLOSED - Not available")]),
             (6, "Airbnb", "https://www.airbnb.com.tr/calendar/ical/48213377.ics?s=2f9e0c4b7a1d",
-             [("airbnb-HMQ2X8K5ZT", el(12), el(15), "Reserved")]),
+             [("airbnb-HMQ2X8K5ZT", BugunEkle(12), BugunEkle(15), "Reserved")]),
             (9, "Airbnb", "https://www.airbnb.com.tr/calendar/ical/50177342.ics?s=9c4e1b2d7f3a",
-             [("airbnb-HMZ7TR41PA", el(22), el(26), "Reserved")]),
+             [("airbnb-HMZ7TR41PA", BugunEkle(22), BugunEkle(26), "Reserved")]),
             (7, "Airbnb", "https://www.airbnb.com.tr/calendar/ical/48213391.ics?s=0d6a3f8e2b9c", null),
         })
         {
             long baglantiId = app.Kaydet("ical_baglanti", new Kayit
             {
-                ["oda_id"] = odaIds[ic.Oda], ["kanal_id"] = em(ic.Kanal), ["ice_aktarim_url"] = ic.Url, ["aktif"] = 1,
+                ["oda_id"] = odaIds[baglanti.Oda], ["kanal_id"] = KanalId(baglanti.Kanal), ["ice_aktarim_url"] = baglanti.Url, ["aktif"] = 1,
             }, sessiz: s);
-            if (ic.Olaylar != null)
+            if (baglanti.Olaylar != null)
             {
                 Op.IcalIsle(app, app.Bul("ical_baglanti", baglantiId)!, IcalMetni(
-                    ic.Kanal == "Airbnb" ? "-//Airbnb Inc//Hosting Calendar 1.0//EN" : "-//Booking.com//NONSGML Booking.com Calendar//EN",
-                    ic.Olaylar));
+                    baglanti.Kanal == "Airbnb" ? "-//Airbnb Inc//Hosting Calendar 1.0//EN" : "-//Booking.com//NONSGML Booking.com Calendar//EN",
+                    baglanti.Olaylar));
                 var senkron = new Kayit();
                 senkron["son_senkron"] = Zaman(Saat.Simdi.AddMinutes(-25));
                 senkron["son_basarili"] = Zaman(Saat.Simdi.AddMinutes(-25));
@@ -592,12 +589,12 @@ public static class OpDemo
         // Takvim blokları
         app.Kaydet("takvim_blok", new Kayit
         {
-            ["oda_id"] = odaIds[4], ["baslangic"] = el(12), ["bitis"] = el(15), ["kaynak"] = "bakim",
+            ["oda_id"] = odaIds[4], ["baslangic"] = BugunEkle(12), ["bitis"] = BugunEkle(15), ["kaynak"] = "bakim",
             ["ozet"] = "Jakuzi motoru değişimi ve boya",
         }, sessiz: s);
         app.Kaydet("takvim_blok", new Kayit
         {
-            ["oda_id"] = odaIds[9], ["baslangic"] = el(30), ["bitis"] = el(34), ["kaynak"] = "sahip_kullanimi",
+            ["oda_id"] = odaIds[9], ["baslangic"] = BugunEkle(30), ["bitis"] = BugunEkle(34), ["kaynak"] = "sahip_kullanimi",
             ["ozet"] = "Ev sahibi ailesi",
         }, sessiz: s);
 
@@ -610,19 +607,19 @@ public static class OpDemo
             long faturaId = Op.FaturaOlustur(app, rid, fr.Metin("cikis_tarihi"));
             if (j < faturalanacak.Count - 3)
             {
-                string h = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("ettn" + rid.ToString(Inv)))).ToLowerInvariant();
+                string md5 = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("ettn" + rid.ToString(Inv)))).ToLowerInvariant();
                 app.Kaydet("fatura", new Kayit
                 {
                     ["durum"] = "kesildi",
-                    ["ettn"] = h.Substring(0, 8) + "-" + h.Substring(8, 4) + "-" + h.Substring(12, 4) + "-" + h.Substring(16, 4) + "-" + h.Substring(20, 12),
+                    ["ettn"] = md5.Substring(0, 8) + "-" + md5.Substring(8, 4) + "-" + md5.Substring(12, 4) + "-" + md5.Substring(16, 4) + "-" + md5.Substring(20, 12),
                 }, faturaId, sessiz: s);
             }
         }
 
         // Sistemin bugünü ± gün
-        string el(int n) => Op.GunEkle(bugun, n);
+        string BugunEkle(int n) => Op.GunEkle(bugun, n);
 
-        long em(string ad) => kanal[ad].Id;
+        long KanalId(string ad) => kanal[ad].Id;
 
         // Rezervasyonu olmayan odalar için kanal dağılımı (bungalov/villa Airbnb ağırlıklı)
         static string KanalSec(int oda)
@@ -636,7 +633,7 @@ public static class OpDemo
         }
 
         // E-posta için harfleri sadeleştirir (ü→ue, ö→oe, ä→ae, ß→ss, Türkçe harfler Latin), küçük harfe çevirir
-        string en(string ham)
+        string Sadelestir(string ham)
         {
             var b = new StringBuilder();
             foreach (char c in ham)
@@ -647,17 +644,17 @@ public static class OpDemo
         }
 
         // Misafir ekle — yabancı (pasaportlu, havuzdan sırayla) ya da TC kimlikli
-        long kisiKaydi(bool yabanciMi, string? soyad = null, Kayit? ek = null)
+        long KisiKaydi(bool yabanciMi, string? soyad = null, Kayit? ek = null)
         {
             Kayit k;
             if (yabanciMi)
             {
-                var (ad, varsayilanSoyad, uyruk, dil, cins, prefiks) = yabanci[yi++ % yabanci.Length];
+                var (ad, varsayilanSoyad, uyruk, dil, cins, prefiks) = yabanci[yabanciSira++ % yabanci.Length];
                 string soy = soyad ?? varsayilanSoyad;
                 string pasaport = new string([(char)('A' + Demo.Sayi(0, 25)), (char)('A' + Demo.Sayi(0, 25))])
                     + Demo.Sayi(1_000_000, 9_999_999).ToString(Inv);
                 string tel = prefiks + Demo.Sayi(1_000_000, 9_999_999).ToString(Inv);
-                string eposta = en((ad + "." + soy).Replace(" ", "")) + Demo.Sayi(1, 99).ToString(Inv) + "@example.com";
+                string eposta = Sadelestir((ad + "." + soy).Replace(" ", "")) + Demo.Sayi(1, 99).ToString(Inv) + "@example.com";
                 k = new Kayit
                 {
                     ["ad"] = ad, ["soyad"] = soy, ["kimlik_turu"] = "pasaport", ["uyruk"] = uyruk,
@@ -669,7 +666,7 @@ public static class OpDemo
             {
                 string ad = Demo.Ad(), soy = soyad ?? Demo.Soyad();
                 string tckn = Demo.Tckn(), tel = Demo.Telefon(), eposta = Demo.Eposta(ad);
-                string dt = Demo.Tarih(-62 * 365, -22 * 365);
+                string dogum = Demo.Tarih(-62 * 365, -22 * 365);
                 string yer = Demo.Il();
                 string cins = Demo.Sec("kadin", "erkek");
                 string baba = Demo.Sec("Mehmet", "Ahmet", "Mustafa", "Ali", "Hüseyin", "İbrahim", "Osman");
@@ -677,7 +674,7 @@ public static class OpDemo
                 k = new Kayit
                 {
                     ["ad"] = ad, ["soyad"] = soy, ["kimlik_turu"] = "tc_kimlik", ["uyruk"] = "tur", ["dil"] = "tr",
-                    ["tckn"] = tckn, ["telefon"] = tel, ["eposta"] = eposta, ["dogum_tarihi"] = dt,
+                    ["tckn"] = tckn, ["telefon"] = tel, ["eposta"] = eposta, ["dogum_tarihi"] = dogum,
                     ["dogum_yeri"] = yer, ["cinsiyet"] = cins, ["baba_adi"] = baba, ["ana_adi"] = ana,
                 };
             }
@@ -691,7 +688,7 @@ public static class OpDemo
         }
 
         // Tahsilat yazar; döviz verilmişse tam döviz kısmı kendi kuruyla, kalanı TL olarak
-        void tahsilatDovizli(long rezId, string tarih, string tur, decimal tl, string yontem, string? doviz = null)
+        void TahsilatDovizli(long rezId, string tarih, string tur, decimal tl, string yontem, string? doviz = null)
         {
             if (tl <= 0.009m)
             {
