@@ -45,8 +45,8 @@ public static class OnBuroSayfasi
     public static object Ciz(Uygulama app, SayfaBaglami b)
     {
         string bugun = Tr.Bugun();
-        string sRez = Op.Metin(b.Al("id", ""));
-        long id = Cevir.SayisalMi(sRez) ? Cevir.Tam(sRez) : 0;
+        string idMetni = Op.Metin(b.Al("id", ""));
+        long id = Cevir.SayisalMi(idMetni) ? Cevir.Tam(idMetni) : 0;
         string sekme = Op.Metin(b.Al("sekme", ""));
         Kayit rez = id != 0 ? app.Bul("rezervasyon", id) : null;
         if (rez is not null && sekme.Length == 0)

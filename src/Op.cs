@@ -160,10 +160,10 @@ public static class Op
     public static MrzSonucu? MrzCoz(string metin)
     {
         string t = metin.Replace("\r", string.Empty).Replace("\t", string.Empty).Replace(" ", string.Empty).ToUpperInvariant();
-        var sat = t.Split('\n').Where(s => s.Length > 0).ToList();
-        if (sat.Count == 1 && sat[0].Length == 88) sat = new List<string> { sat[0].Substring(0, 44), sat[0].Substring(44) };
-        if (sat.Count < 2 || sat[0].Length != 44 || sat[1].Length != 44 || !Regex.IsMatch(sat[0] + sat[1], "^[A-Z0-9<]+$")) return null;
-        string l1 = sat[0], l2 = sat[1];
+        var satirlar = t.Split('\n').Where(s => s.Length > 0).ToList();
+        if (satirlar.Count == 1 && satirlar[0].Length == 88) satirlar = new List<string> { satirlar[0].Substring(0, 44), satirlar[0].Substring(44) };
+        if (satirlar.Count < 2 || satirlar[0].Length != 44 || satirlar[1].Length != 44 || !Regex.IsMatch(satirlar[0] + satirlar[1], "^[A-Z0-9<]+$")) return null;
+        string l1 = satirlar[0], l2 = satirlar[1];
         var adlar = l1.Substring(5);
         int kes = adlar.IndexOf("<<", StringComparison.Ordinal);
         string soyad = kes >= 0 ? adlar.Substring(0, kes) : adlar;
@@ -328,8 +328,8 @@ public static class Op
     public static long FaturaOlustur(Uygulama app, long rezId, string? tarih = null)
     {
         Kayit r = app.Bul("rezervasyon", rezId) ?? throw new Hata("Rezervasyon bulunamadı.");
-        string fatvar = app.Db.DegerMetin("SELECT `fatura_no` FROM `fatura` WHERE `rezervasyon_id` = ? AND `durum` <> 'iptal'", rezId);
-        if (!string.IsNullOrEmpty(fatvar)) throw new Hata("Bu rezervasyonun faturası zaten var: " + fatvar + ".");
+        string mevcutFatura = app.Db.DegerMetin("SELECT `fatura_no` FROM `fatura` WHERE `rezervasyon_id` = ? AND `durum` <> 'iptal'", rezId);
+        if (!string.IsNullOrEmpty(mevcutFatura)) throw new Hata("Bu rezervasyonun faturası zaten var: " + mevcutFatura + ".");
         tarih = string.IsNullOrEmpty(tarih) ? Tr.Bugun() : tarih;
         decimal kv = KvOrani(app, tarih), kdv = AyarSayi(app, "kdv_konaklama", 10m);
         string pansiyon = PansiyonKisa.TryGetValue(r.Metin("pansiyon_tipi"), out string? ps) ? ps : string.Empty;
@@ -411,9 +411,9 @@ public static class Op
         for (int gi = 0; gi < geceler.Count; gi++)
         {
             string g = geceler[gi];
-            Kayit? e = donemler.Where(x => string.CompareOrdinal(Gun(x["baslangic"]), g) <= 0 && string.CompareOrdinal(Gun(x["bitis"]), g) >= 0 && (x.Bos("kanal_id") || x.Tam("kanal_id") == kanalId.GetValueOrDefault())).OrderBy(x => x.Bos("kanal_id") ? 1 : 0).ThenBy(x => -x.Tam("oncelik")).ThenBy(x => GunFark(x.Metin("baslangic"), x.Metin("bitis"))).FirstOrDefault();
+            Kayit? donem = donemler.Where(x => string.CompareOrdinal(Gun(x["baslangic"]), g) <= 0 && string.CompareOrdinal(Gun(x["bitis"]), g) >= 0 && (x.Bos("kanal_id") || x.Tam("kanal_id") == kanalId.GetValueOrDefault())).OrderBy(x => x.Bos("kanal_id") ? 1 : 0).ThenBy(x => -x.Tam("oncelik")).ThenBy(x => GunFark(x.Metin("baslangic"), x.Metin("bitis"))).FirstOrDefault();
             bool hs = false; decimal baz; string ad;
-            if (e != null) { hs = HaftaSonu(g) && e.Ondalik("hafta_sonu_fiyat") > 0; baz = hs ? e.Ondalik("hafta_sonu_fiyat") : e.Ondalik("gecelik_fiyat"); ad = e.Metin("ad"); if (gi == 0 && e.Tam("min_gece") > minGece) minGece = (int)e.Tam("min_gece"); }
+            if (donem != null) { hs = HaftaSonu(g) && donem.Ondalik("hafta_sonu_fiyat") > 0; baz = hs ? donem.Ondalik("hafta_sonu_fiyat") : donem.Ondalik("gecelik_fiyat"); ad = donem.Metin("ad"); if (gi == 0 && donem.Tam("min_gece") > minGece) minGece = (int)donem.Tam("min_gece"); }
             else { baz = tip?.Ondalik("baz_fiyat") ?? 0m; ad = "Baz fiyat"; }
             decimal gece = Yuvarla(baz + ekGece, 2); toplam += gece;
             parcalar.Add(GunAdi(g) + " " + Tr.TarihBicim(g) + " · " + ad + (hs ? " (hafta sonu)" : string.Empty) + ": " + Tr.ParaBicim(baz, "₺") + (ekGece > 0 ? " + " + Tr.ParaBicim(ekGece, "₺") + " ek kişi/çocuk" : string.Empty));
@@ -987,12 +987,12 @@ public static class Op
         long? haric = eski?.Id;
         if (b.Metin("kaynak") == "ical") { b["cakisma_var"] = BlokCakismalari(app, b, haric).Count > 0 ? 1 : 0; return b; }
         b["cakisma_var"] = 0;
-        var cak = Cakismalar(app, b.Tam("oda_id"), bas, bit, null, haric).Where(c => c.Tur == "rezervasyon").ToList();
-        if (cak.Count > 0)
+        var cakismalar = Cakismalar(app, b.Tam("oda_id"), bas, bit, null, haric).Where(c => c.Tur == "rezervasyon").ToList();
+        if (cakismalar.Count > 0)
         {
-            string msg = "Bu tarihlerde odada rezervasyon var: " + string.Join(", ", cak.Select(c => c.Etiket)) + ".";
-            if (!Yetkili(app)) throw new Hata(msg + " Önce rezervasyonu başka odaya taşıyın.");
-            app.Bildir("uyari", msg + " Kapatma yönetici onayıyla kaydedildi.");
+            string mesaj = "Bu tarihlerde odada rezervasyon var: " + string.Join(", ", cakismalar.Select(c => c.Etiket)) + ".";
+            if (!Yetkili(app)) throw new Hata(mesaj + " Önce rezervasyonu başka odaya taşıyın.");
+            app.Bildir("uyari", mesaj + " Kapatma yönetici onayıyla kaydedildi.");
         }
         return b;
     }
